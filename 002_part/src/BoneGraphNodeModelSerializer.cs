@@ -57,59 +57,59 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
         BonePosition val4 = obj.Position;
         // Armleft is wire value 0 and is omitted like the zero ids. Read never assigns Position
         // when field 4 is absent, so the object keeps whatever Position it already holds.
-        if (val4 != BonePosition.Armleft)
+        if (val4 != BonePosition.North)
         {
             ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
             // These wire numbers are fixed by this mapping, not by the enum's numeric values.
             // Changing a pairing here or in Read breaks stored data, for example 8 meaning Head.
             switch (val4)
             {
-                case BonePosition.Armleft:
+                case BonePosition.North:
                     {
                         ProtoWriter.WriteInt32(0, dest);
                         break;
                     }
-                case BonePosition.Armright:
+                case BonePosition.South:
                     {
                         ProtoWriter.WriteInt32(1, dest);
                         break;
                     }
-                case BonePosition.Backcenter:
+                case BonePosition.East:
                     {
                         ProtoWriter.WriteInt32(2, dest);
                         break;
                     }
-                case BonePosition.Backhigh:
+                case BonePosition.West:
                     {
                         ProtoWriter.WriteInt32(3, dest);
                         break;
                     }
-                case BonePosition.Backlower:
+                case BonePosition.EE:
                     {
                         ProtoWriter.WriteInt32(4, dest);
                         break;
                     }
-                case BonePosition.Legleft:
+                case BonePosition.EW:
                     {
                         ProtoWriter.WriteInt32(5, dest);
                         break;
                     }
-                case BonePosition.Legright:
+                case BonePosition.WE:
                     {
                         ProtoWriter.WriteInt32(6, dest);
                         break;
                     }
-                case BonePosition.Centeraxle:
+                case BonePosition.WW:
                     {
                         ProtoWriter.WriteInt32(7, dest);
                         break;
                     }
-                case BonePosition.Head:
+                case BonePosition.None:
                     {
                         ProtoWriter.WriteInt32(8, dest);
                         break;
                     }
-                case BonePosition.Handright:
+                case BonePosition.Any:
                     {
                         ProtoWriter.WriteInt32(9, dest);
                         break;
@@ -174,52 +174,52 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
                         {
                             case 0:
                                 {
-                                    val = BonePosition.Armleft;
+                                    val = BonePosition.North;
                                     break;
                                 }
                             case 1:
                                 {
-                                    val = BonePosition.Armright;
+                                    val = BonePosition.South;
                                     break;
                                 }
                             case 2:
                                 {
-                                    val = BonePosition.Backcenter;
+                                    val = BonePosition.East;
                                     break;
                                 }
                             case 3:
                                 {
-                                    val = BonePosition.Backhigh;
+                                    val = BonePosition.West;
                                     break;
                                 }
                             case 4:
                                 {
-                                    val = BonePosition.Backlower;
+                                    val = BonePosition.EE;
                                     break;
                                 }
                             case 5:
                                 {
-                                    val = BonePosition.Legleft;
+                                    val = BonePosition.EW;
                                     break;
                                 }
                             case 6:
                                 {
-                                    val = BonePosition.Legright;
+                                    val = BonePosition.WE;
                                     break;
                                 }
                             case 7:
                                 {
-                                    val = BonePosition.Centeraxle;
+                                    val = BonePosition.WW;
                                     break;
                                 }
                             case 8:
                                 {
-                                    val = BonePosition.Head;
+                                    val = BonePosition.None;
                                     break;
                                 }
                             case 9:
                                 {
-                                    val = BonePosition.Handright;
+                                    val = BonePosition.Any;
                                     break;
                                 }
                             default:
@@ -266,7 +266,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
         return Read((obj == null) ? default(BonePosition) : (BonePosition)obj, source);
     }
 
-    protected internal override void Serialize(int key, object value, ProtoWriter dest)
+    protected override void Serialize(int key, object value, ProtoWriter dest)
     {
         switch (key)
         {
@@ -283,7 +283,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
         }
     }
 
-    protected internal override object Deserialize(int key, object value, ProtoReader source)
+    protected override object Deserialize(int key, object value, ProtoReader source)
     {
         switch (key)
         {

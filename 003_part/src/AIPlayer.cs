@@ -248,8 +248,8 @@ public class AIPlayer
 
         // A pass proves the opponent holds nothing that fits only when passing was forced
         // (MustPassTurn) or the boneyard is empty. A voluntary pass proves nothing.
-        if (newState == PlayerTurnStates.PassedTurnOrWasPassed
-            && (player.HasTurnState(PlayerTurnStates.MustPassTurn) || BoneYard.instance.Bones.Count == 0))
+        if (newState == PlayerTurnStates.Pass
+            && (player.HasTurnState(PlayerTurnStates.DoneDrawing) || BoneYard.instance.Bones.Count == 0))
         {
             HashSet<byte> missingRankSet = new HashSet<byte>();
 
@@ -284,13 +284,13 @@ public class AIPlayer
         {
             switch (newState)
             {
-                case PlayerTurnStates.WantToDeal:
+                case PlayerTurnStates.Dealing:
                     StartCoroutine("Deal");
                     break;
-                case PlayerTurnStates.WantToDraw:
+                case PlayerTurnStates.Drawing:
                     StartCoroutine("Draw");
                     break;
-                case PlayerTurnStates.MustPlay:
+                case PlayerTurnStates.Playing:
                     StartCoroutine("Play");
                     break;
                 default:
@@ -301,36 +301,36 @@ public class AIPlayer
         {
             switch (newState)
             {
-                case PlayerTurnStates.WantToDeal:
+                case PlayerTurnStates.Dealing:
                     // Coroutines are started and stopped by name, so these strings must stay the
                     // same as the method names or the calls silently do nothing.
                     StopCoroutine("Deal");
                     StopCoroutine("Draw");
                     StopCoroutine("Play");
 
-                    TurnStates = PlayerTurnStates.WantToDeal;
+                    TurnStates = PlayerTurnStates.Dealing;
 
                     StartCoroutine("Deal");
                     break;
-                case PlayerTurnStates.WantToDraw:
+                case PlayerTurnStates.Drawing:
                     // Drawing is added to the current flags instead of replacing them, so MustPlay
                     // stays set while Draw runs.
                     TurnStates |= newState;
                     StartCoroutine("Draw");
                     break;
-                case PlayerTurnStates.IdleWaiting:
+                case (PlayerTurnStates)0:
                     StopCoroutine("Deal");
                     StopCoroutine("Draw");
                     StopCoroutine("Play");
 
-                    TurnStates = PlayerTurnStates.IdleWaiting;
+                    TurnStates = (PlayerTurnStates)0;
                     break;
-                case PlayerTurnStates.MustPlay:
+                case PlayerTurnStates.Playing:
                     StopCoroutine("Deal");
                     StopCoroutine("Draw");
                     StopCoroutine("Play");
 
-                    TurnStates = PlayerTurnStates.MustPlay;
+                    TurnStates = PlayerTurnStates.Playing;
 
                     StartCoroutine("Play");
                     break;
@@ -366,7 +366,7 @@ public class AIPlayer
 
         yield return null;
 
-        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.Dealt);
+        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.DoneDealing);
     }
     
     public IEnumerator Play()
@@ -387,7 +387,7 @@ public class AIPlayer
 
         // One pass per loop: an opening move, a forced pass or draw, or a chosen play. After a
         // draw, MustPassTurn is set and the loop runs again with the new hand.
-        while (!(HasTurnState(PlayerTurnStates.Played) || HasTurnState(PlayerTurnStates.PassedTurnOrWasPassed)))
+        while (!(HasTurnState(PlayerTurnStates.DonePlaying) || HasTurnState(PlayerTurnStates.Pass)))
         {
             PickedBone = CheckForRoundOpeningMove();
 
@@ -411,22 +411,22 @@ public class AIPlayer
                     // The player passes only when drawing is not possible. Otherwise it asks to
                     // draw and waits for Draw to report MustPassTurn before looking at the hand
                     // again.
-                    if (HasTurnState(PlayerTurnStates.MustPassTurn) || BoneYard.instance.Bones.Count == 0)
+                    if (HasTurnState(PlayerTurnStates.DoneDrawing) || BoneYard.instance.Bones.Count == 0)
                     {
                         yield return StartCoroutine(WaitForMinTurnPoliteness());
 
-                        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.PassedTurnOrWasPassed);
+                        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.Pass);
 
-                        while (!HasTurnState(PlayerTurnStates.PassedTurnOrWasPassed))
+                        while (!HasTurnState(PlayerTurnStates.Pass))
                         {
                             yield return null;
                         }
                     }
                     else
                     {
-                        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.WantToDraw);
+                        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.Drawing);
 
-                        while (!HasTurnState(PlayerTurnStates.MustPassTurn))
+                        while (!HasTurnState(PlayerTurnStates.DoneDrawing))
                         {
                             yield return null;
                         }
@@ -517,7 +517,7 @@ public class AIPlayer
 
         yield return null;
 
-        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.MustPassTurn);
+        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.DoneDrawing);
     }
     
     void InitDifficultySettings()
@@ -1522,7 +1522,7 @@ public class AIPlayer
     {
         // The required opening is played only while the game is idle-waiting and the bone is in
         // our hand and not yet on the graph.
-        if (GameManager.instance.State.GameState == GameState.IDLE_WAITING)
+        if (GameManager.instance.State.GameState == GameState.GameInProgress_WaitingForOpening)
         {
             Bone suggestedOpening = GameManager.instance.RequiredRoundOpeningBone();
 
@@ -1548,7 +1548,7 @@ public class AIPlayer
         // during the animation.
         RemoveBone(PickedBone);
 
-        BonePosition position = BonePosition.BOTTOM;
+        BonePosition position = BonePosition.South;
 
         // An empty board has no parent, so it uses parent id -1 and the BOTTOM position.
         if (PickedBoneSlot.CachedParentBone != null)
@@ -1568,7 +1568,7 @@ public class AIPlayer
 
         yield return null;
 
-        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.Played);
+        GameManager.instance.NetManager.OnDoPlayerTurnState(this, this, PlayerTurnStates.DonePlaying);
 
         // Finishing this coroutine waits for the placement animation, so the caller's loop does
         // not start a new pass mid-animation.

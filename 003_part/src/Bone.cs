@@ -821,6 +821,55 @@ public class Bone : MonoBehaviour {
 		CachedAnimation.Play();
 	}
 	
+	// Tutorial: shows the bone with its material at the given alpha
+	public void Fade(float alpha) {
+		CachedGameObject.active = true;
+		CachedRenderer.enabled = true;
+		Color color = CachedRenderer.material.color;
+		color.a = alpha;
+		CachedRenderer.material.color = color;
+	}
+
+	public void Hide() {
+		CachedRenderer.enabled = false;
+	}
+
+	public void SetState(BoneState boneState) {
+		switch (boneState) {
+			case BoneState.HIDDEN:
+				Hide();
+				break;
+			case BoneState.INGRAPH:
+				CachedGameObject.active = true;
+				CachedRenderer.enabled = true;
+				SetFaceUp(true);
+				CachedGameObject.layer = Constants.bonegraphBonesLayer;
+				break;
+		}
+	}
+
+	public void SetColor(Color color) {
+		CachedRenderer.material.color = color;
+	}
+
+	// Rotation about z and about y
+	public float zRot {
+		get { return CachedTransform.localEulerAngles.z; }
+		set { Vector3 angles = CachedTransform.localEulerAngles; angles.z = value; CachedTransform.localEulerAngles = angles; }
+	}
+
+	public float rot {
+		get { return CachedTransform.localEulerAngles.y; }
+		set { Vector3 angles = CachedTransform.localEulerAngles; angles.y = value; CachedTransform.localEulerAngles = angles; }
+	}
+
+	// Highest rank first; among equal highest ranks, the lower row (the lower rank) first
+	public static int SortByHighestRankLowestRow(Bone a, Bone b) {
+		int byHighest = Mathf.Max(b.TopRank, b.BottomRank).CompareTo(Mathf.Max(a.TopRank, a.BottomRank));
+		if (byHighest != 0) { return byHighest; }
+		return Mathf.Min(a.TopRank, a.BottomRank).CompareTo(Mathf.Min(b.TopRank, b.BottomRank));
+	}
+
 	public override string ToString() {
 		return string.Format("Bone {0} ({1}:{2})", BoneId, TopRank, BottomRank);
 	}

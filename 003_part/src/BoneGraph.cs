@@ -21,6 +21,9 @@ public class BoneGraph : MonoBehaviour {
 	public float camTouchDragFactor;
 	public float pinchRateFactor; //affects speed of pinch zoom
 	
+	public Color defaultBoneColor = Color.white; //tutorial: a bone's usual colour
+	public Color openTipColor = Color.yellow; //tutorial: a bone that fits an open slot
+	
 	private Dictionary<BonePosition,int> positionsAngleTable; //rotation angle for each position around a bone
 	
 	private BoneGraphState state; //what the bone graph is doing at a high level
@@ -207,14 +210,14 @@ public class BoneGraph : MonoBehaviour {
 		}
 		
 		positionsAngleTable = new Dictionary<BonePosition,int>(8);
-		positionsAngleTable.Add(BonePosition.btm,0);
-		positionsAngleTable.Add(BonePosition.chLeft,chickieLeafDegrees);
-		positionsAngleTable.Add(BonePosition.right,90);
-		positionsAngleTable.Add(BonePosition.chRight,90 + chickieLeafDegrees);
-		positionsAngleTable.Add(BonePosition.top,180);
-		positionsAngleTable.Add(BonePosition.chBtm,180 + chickieLeafDegrees);
-		positionsAngleTable.Add(BonePosition.left,270);
-		positionsAngleTable.Add(BonePosition.chTop,270 + chickieLeafDegrees);
+		positionsAngleTable.Add(BonePosition.North,0);
+		positionsAngleTable.Add(BonePosition.EE,chickieLeafDegrees);
+		positionsAngleTable.Add(BonePosition.East,90);
+		positionsAngleTable.Add(BonePosition.EW,90 + chickieLeafDegrees);
+		positionsAngleTable.Add(BonePosition.South,180);
+		positionsAngleTable.Add(BonePosition.WW,180 + chickieLeafDegrees);
+		positionsAngleTable.Add(BonePosition.West,270);
+		positionsAngleTable.Add(BonePosition.WE,270 + chickieLeafDegrees);
 	}
 			
 	public void ResetState() {
@@ -236,6 +239,11 @@ public class BoneGraph : MonoBehaviour {
 		
 		Bones.Clear();
 		State = BoneGraphState.reframe;
+	}
+	
+	//tutorial: the i-th place of a row of bones laid out in front of the camera target
+	public Vector3 PickupPosForBoneIndex(int i) {
+		return new Vector3(camTarget.position.x + (i * Bone.boneOrthogonalSpace), boneModalOffsetY, camTarget.position.z - Bone.boneParallelSpace);
 	}
 	
 	public bool IsInPickSlotState() {
@@ -344,7 +352,7 @@ public class BoneGraph : MonoBehaviour {
 		
 		BonePosition origPosition = parentBone.PositionOfBone(bone);
 		
-		if (origPosition == BonePosition.none) {
+		if (origPosition == BonePosition.None) {
 			return false;		
 		}
 		
@@ -421,7 +429,7 @@ public class BoneGraph : MonoBehaviour {
 			PlayBone(bone,parentBone,position);
 		} else {
 			//phys based won't work for root bone, at table level dead center looking down at camera
-			PlayBone(bone,null,BonePosition.root);
+			PlayBone(bone,null,BonePosition.None);
 			// Position and rotation are set both before and after the spin animation, so the
 			// opener always ends up dead center and unrotated whatever the animation left.
 			bone.CachedTransform.localPosition = new Vector3(0,boneOffsetY,0);
@@ -923,7 +931,7 @@ public class BoneGraph : MonoBehaviour {
 		}
 		
 		foreach (BoneSlot boneSlot in PickedSlots) {
-			boneSlot.SetHiliteMode(BoneSlotHiliteMode.NOHILITE);
+			boneSlot.SetHiliteMode(BoneSlotHiliteMode.OFF);
 		}
 		
 		PickedSlots.Clear();
@@ -948,7 +956,7 @@ public class BoneGraph : MonoBehaviour {
 	
 	public void UnHiliteAllSlots() {
 		foreach (BoneSlot boneSlot in boneSlots) {
-			boneSlot.SetHiliteMode(BoneSlotHiliteMode.NOHILITE);
+			boneSlot.SetHiliteMode(BoneSlotHiliteMode.OFF);
 		}
 	}
 	
@@ -978,23 +986,23 @@ public class BoneGraph : MonoBehaviour {
 				//slot for the round opening move
 				if (bone == GameManager.instance.RequiredRoundOpeningBone()) {
 					PickedSlots.Add(slot);
-					slot.SetHiliteMode(BoneSlotHiliteMode.PICK_VALID);	
+					slot.SetHiliteMode(BoneSlotHiliteMode.LEFT);	
 					bone.LookTargetTransform = slot.CachedTransform;
 				} else {
 					pickedSlots.Remove(slot);											
-					slot.SetHiliteMode(BoneSlotHiliteMode.PICK_INVALID);									
+					slot.SetHiliteMode(BoneSlotHiliteMode.BOTH);									
 				}
 			} else if (!parentBone.MatchesBoneOnGraph(bone)) {
 				PickedSlots.Remove(slot);														
-				slot.SetHiliteMode(BoneSlotHiliteMode.PICK_INVALID);						
+				slot.SetHiliteMode(BoneSlotHiliteMode.BOTH);						
 			} else {
 				bone.LookTargetBone = parentBone;
-				slot.SetHiliteMode(BoneSlotHiliteMode.PICK_VALID);				
+				slot.SetHiliteMode(BoneSlotHiliteMode.LEFT);				
 				PickedSlots.Add(slot);						
 			}
 		} else {
 			pickedSlots.Remove(slot);
-			slot.SetHiliteMode(BoneSlotHiliteMode.NOHILITE);			
+			slot.SetHiliteMode(BoneSlotHiliteMode.OFF);			
 		}
 	}
 }

@@ -200,6 +200,7 @@ public class BoneManager : MonoBehaviour
 	{
 		GameObject slot = CachedSlotRecycler.NextFree();
         BoneSlot slotController = slot.GetComponent<BoneSlot>();
+        slotController.CachedParentBone = null; // a recycled slot forgets the bone it hung from
         SetBoneSlotModeMesh(slotController, BoneSlotHiliteMode.Empty);
 		return slotController;
     }
@@ -242,6 +243,28 @@ public class BoneManager : MonoBehaviour
       return null;
     }
 
+    // Tutorial: the hand of the player with that nic
+    public List<Bone> BonesForPlayer(string nic)
+    {
+      BasePlayer player = GameManager.instance.Players.Find(p => p != null && p.Nic == nic);
+      return player == null ? new List<Bone>() : new List<Bone>(player.Bones);
+    }
+    // Tutorial: the bones of that player's hand that fit an open slot, keyed by bone id
+    public Dictionary<int, Bone> BonesMappedByOpenSlotHeadcounts(string nic)
+    {
+      Dictionary<int, Bone> fitting = new Dictionary<int, Bone>();
+      foreach (Bone bone in BonesForPlayer(nic))
+      {
+        foreach (BoneSlot slot in BoneGraph.instance.BoneSlots)
+        {
+          if (slot.CachedParentBone != null && slot.CachedParentBone.MatchesBoneOnGraph(bone))
+          {
+            fitting[bone.BoneId] = bone;
+          }
+        }
+      }
+      return fitting;
+    }
     public Bone HighestDouble()
     {
       return BoneWithRanks(setSize, setSize);

@@ -330,8 +330,8 @@ public class BoneYard : MonoBehaviour
 		{
             return false;
 		}
-        if (ptr.evt != POINTER_INFO.INPUT_EVENT.PRESS_UP && 
-            ptr.evt != POINTER_INFO.INPUT_EVENT.RIGHT_PRESS_UP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP && 
+            ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
             // We only want to be notified of presses
             return false;

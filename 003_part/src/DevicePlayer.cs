@@ -446,7 +446,7 @@ public class DevicePlayer : BasePlayer
 		} else {
 			// With no parent bone the node is sent with parent id -1, meaning it is not attached
 			// to an existing bone.
-			position = BonePosition.RIGHT;
+			position = BonePosition.East;
 		}
 		
 		BoneGraphNodeModel playBoneGraphNode = new BoneGraphNodeModel(
@@ -467,7 +467,7 @@ public class DevicePlayer : BasePlayer
 	}
 	
 	private bool MoveExists() {
-		if(GameManager.instance.State.GameState == GameState.FirstBoneClick && Bones.Contains(GameManager.instance.RequiredRoundOpeningBone()))
+		if(GameManager.instance.State.GameState == GameState.GameInProgress_WaitingForOpening && Bones.Contains(GameManager.instance.RequiredRoundOpeningBone()))
 			return true;
 		foreach(Bone bone in Bones) {
 			foreach(BoneSlot slot in BoneGraph.instance.BoneSlots) {
@@ -485,7 +485,7 @@ public class DevicePlayer : BasePlayer
 	/// </summary>
 	private Bone GetOneMoveExists() {
 		Bone oneMoveExists = null;
-		if(GameManager.instance.State.GameState == GameState.FirstBoneClick && Bones.Contains(GameManager.instance.RequiredRoundOpeningBone()))
+		if(GameManager.instance.State.GameState == GameState.GameInProgress_WaitingForOpening && Bones.Contains(GameManager.instance.RequiredRoundOpeningBone()))
 			return GameManager.instance.RequiredRoundOpeningBone();
 		foreach(Bone bone in Bones) {
 			foreach(BoneSlot slot in BoneGraph.instance.BoneSlots) {
@@ -668,7 +668,7 @@ public class DevicePlayer : BasePlayer
 				PickedBone.CachedAnimation.Stop ();
 			}
 			break;
-		case POINTER_INFO.INPUT_EVENT.BEGIN: {
+		case POINTER_INFO.INPUT_EVENT.PRESS: {
 				if (PickedBone != null)
 					return false;
 
@@ -691,14 +691,14 @@ public class DevicePlayer : BasePlayer
 			break;
 		case POINTER_INFO.INPUT_EVENT.MOVE:
 			break;
-		case POINTER_INFO.INPUT_EVENT.END:
+		case POINTER_INFO.INPUT_EVENT.RELEASE:
 			HilitedBone = null;
 			PickedBone = null;
 			LayoutReframeBones ();
 			break;
-		case POINTER_INFO.INPUT_EVENT.CANCEL:
+		case POINTER_INFO.INPUT_EVENT.RELEASE_OFF:
 			// Let the graph handle drags during selection when there are picked slots
-			if (PickedBone != null && BoneGraph.instance.State == BoneGraphState.AwaitingPrimaryCommit && BoneGraph.instance.PickedSlots.Count > 0)
+			if (PickedBone != null && BoneGraph.instance.State == BoneGraphState.pickSlot && BoneGraph.instance.PickedSlots.Count > 0)
 				return false;
 			HilitedBone = null;
 			PickedBone = null;
@@ -706,7 +706,7 @@ public class DevicePlayer : BasePlayer
 			break;
 		case POINTER_INFO.INPUT_EVENT.DRAG:
 			// Let the graph handle drags during selection when there are picked slots
-			if (PickedBone != null && BoneGraph.instance.State == BoneGraphState.AwaitingPrimaryCommit && BoneGraph.instance.PickedSlots.Count > 0)
+			if (PickedBone != null && BoneGraph.instance.State == BoneGraphState.pickSlot && BoneGraph.instance.PickedSlots.Count > 0)
 				return false;
 			PickedBone = null;
 			HilitedBone = null;

@@ -243,7 +243,7 @@ public class TutorialManager : MonoBehaviour
 		GameManager.instance.ShowBoneGraph();
 		
 		BoneGraph.instance.ReframeOnAllBonesAndSlots(1f);
-		foreach (Bone bone in BoneManager.instance.Bones())
+		foreach (Bone bone in BoneManager.instance.Bones)
 		{
 			bone.Fade(1f);
 		}
@@ -267,7 +267,7 @@ public class TutorialManager : MonoBehaviour
 		GameManager.instance.ShowBoneGraph();
 		
 		BoneGraph.instance.ReframeOnAllBonesAndSlots(2f);
-		foreach (Bone bone in BoneManager.instance.Bones())
+		foreach (Bone bone in BoneManager.instance.Bones)
 		{
 			bone.Fade(1f);
 		}
@@ -311,9 +311,9 @@ public class TutorialManager : MonoBehaviour
 		
 		// The player's bones are sorted by rank, framed in that order, then reversed so they are
 		// laid out at pickup positions from the lowest entry upward.
-		List<Bone> bonesSortedByRank = BoneManager.instance.BonesForPlayer(LocalPlayer.instance.Nic);
+		List<Bone> bonesSortedByRank = BoneManager.instance.BonesForPlayer(DevicePlayer.instance.Nic);
 		bonesSortedByRank.Sort(Bone.SortByHighestRankLowestRow);
-		BoneGraph.instance.ReframeOnBones(bonesSortedByRank);
+		BoneGraph.instance.ReframeOnOtherBones(bonesSortedByRank.ConvertAll(b => b.CachedGameObject), 2f);
 		bonesSortedByRank.Reverse();
 		// boneIndex is uint only for counting and is cast to int for PickupPosForBoneIndex; with
 		// five bones it goes 0 to 4.
@@ -526,7 +526,7 @@ public class TutorialManager : MonoBehaviour
 		BoneGraph.instance.ReframeOnAllBonesAndSlots(2f);
 		
 	    yield return new WaitForSeconds(1f);
-		foreach (Bone bone in BoneManager.instance.Bones())
+		foreach (Bone bone in BoneManager.instance.Bones)
 		{
 			bone.Fade(1f);
 		}
@@ -550,14 +550,14 @@ public class TutorialManager : MonoBehaviour
 		// Maps open slot head counts to bones for the local player, then replaces entries whose
 		// key matches a device player bone id with that bone; each resulting bone is highlighted
 		// in turn at 0.75 second steps.
-		Dictionary<int, Bone> bonesByHeadIds = BoneManager.instance.BonesMappedByOpenSlotHeadcounts(LocalPlayer.instance.Nic);
+		Dictionary<int, Bone> bonesByHeadIds = BoneManager.instance.BonesMappedByOpenSlotHeadcounts(DevicePlayer.instance.Nic);
 		
 		List<Bone> playerBones = BoneManager.instance.BonesForPlayer(DevicePlayer.instance.Nic);
 		foreach(Bone b in playerBones)
 		{
-			if(bonesByHeadIds.ContainsKey(b.id))
+			if(bonesByHeadIds.ContainsKey(b.BoneId))
 			{
-				bonesByHeadIds[b.id] = b;
+				bonesByHeadIds[b.BoneId] = b;
 			}
 		}
 		

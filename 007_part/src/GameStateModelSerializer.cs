@@ -145,21 +145,21 @@ public sealed class GameStateModelSerializer : TypeModel
         // TopLeft is written as 0 and is the default, so it is omitted. The wire numbers are fixed
         // by this switch, not by the enum declaration: reordering the enum members does not change
         // stored data. A new member needs a case here and in Read, or ThrowEnumException throws.
-        if (tmp4 != BonePosition.TopLeft)
+        if (tmp4 != BonePosition.North)
         {
             ProtoBuf.ProtoWriter.WriteFieldHeader(4, ProtoBuf.WireType.Variant, dest);
             switch (tmp4)
             {
-                case BonePosition.TopLeft: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case BonePosition.Top: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case BonePosition.TopRight: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
-                case BonePosition.Left: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
-                case BonePosition.Center: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
-                case BonePosition.Right: ProtoBuf.ProtoWriter.WriteInt32((int)5, dest); break;
-                case BonePosition.BottomLeft: ProtoBuf.ProtoWriter.WriteInt32((int)6, dest); break;
-                case BonePosition.Bottom: ProtoBuf.ProtoWriter.WriteInt32((int)7, dest); break;
-                case BonePosition.BottomRight: ProtoBuf.ProtoWriter.WriteInt32((int)8, dest); break;
-                case BonePosition.None: ProtoBuf.ProtoWriter.WriteInt32((int)9, dest); break;
+                case BonePosition.North: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
+                case BonePosition.South: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
+                case BonePosition.East: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
+                case BonePosition.West: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
+                case BonePosition.EE: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
+                case BonePosition.EW: ProtoBuf.ProtoWriter.WriteInt32((int)5, dest); break;
+                case BonePosition.WE: ProtoBuf.ProtoWriter.WriteInt32((int)6, dest); break;
+                case BonePosition.WW: ProtoBuf.ProtoWriter.WriteInt32((int)7, dest); break;
+                case BonePosition.None: ProtoBuf.ProtoWriter.WriteInt32((int)8, dest); break;
+                case BonePosition.Any: ProtoBuf.ProtoWriter.WriteInt32((int)9, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp4); break;
             }
         }
@@ -189,16 +189,16 @@ public sealed class GameStateModelSerializer : TypeModel
                     BonePosition tmp2 = default(BonePosition);
                     switch (tmp1)
                     {
-                        case 0: tmp2 = BonePosition.TopLeft; break;
-                        case 1: tmp2 = BonePosition.Top; break;
-                        case 2: tmp2 = BonePosition.TopRight; break;
-                        case 3: tmp2 = BonePosition.Left; break;
-                        case 4: tmp2 = BonePosition.Center; break;
-                        case 5: tmp2 = BonePosition.Right; break;
-                        case 6: tmp2 = BonePosition.BottomLeft; break;
-                        case 7: tmp2 = BonePosition.Bottom; break;
-                        case 8: tmp2 = BonePosition.BottomRight; break;
-                        case 9: tmp2 = BonePosition.None; break;
+                        case 0: tmp2 = BonePosition.North; break;
+                        case 1: tmp2 = BonePosition.South; break;
+                        case 2: tmp2 = BonePosition.East; break;
+                        case 3: tmp2 = BonePosition.West; break;
+                        case 4: tmp2 = BonePosition.EE; break;
+                        case 5: tmp2 = BonePosition.EW; break;
+                        case 6: tmp2 = BonePosition.WE; break;
+                        case 7: tmp2 = BonePosition.WW; break;
+                        case 8: tmp2 = BonePosition.None; break;
+                        case 9: tmp2 = BonePosition.Any; break;
                         // An unknown wire number throws rather than falling back. Data written
                         // with an enum member this reader lacks cannot be read.
                         default: source.ThrowEnumException(typeof(BonePosition), tmp1); break;
@@ -295,28 +295,28 @@ public sealed class GameStateModelSerializer : TypeModel
             }
         }
         ClientType tmp8 = obj.ClientType;
-        if (tmp8 != ClientType.Blazor)
+        if (tmp8 != ClientType.Untested)
         {
             ProtoBuf.ProtoWriter.WriteFieldHeader(8, ProtoBuf.WireType.Variant, dest);
             switch (tmp8)
             {
-                case ClientType.Blazor: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case ClientType.React: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case ClientType.Test: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
+                case ClientType.Untested: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
+                case ClientType.Modern: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
+                case ClientType.Legacy: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp8); break;
             }
         }
         GameType tmp9 = obj.GameType;
-        if (tmp9 != GameType.ByOnesAndTwos)
+        if (tmp9 != GameType.BrutalDoubles)
         {
             ProtoBuf.ProtoWriter.WriteFieldHeader(9, ProtoBuf.WireType.Variant, dest);
             switch (tmp9)
             {
-                case GameType.ByOnesAndTwos: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case GameType.ByThrees: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case GameType.ByFours: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
-                case GameType.ByFoursPartnerships: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
-                case GameType.BySixesPartnerships: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
+                case GameType.BrutalDoubles: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
+                case GameType.BlindBrutal: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
+                case GameType.Brutal: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
+                case GameType.Domino: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
+                case GameType.Random: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp9); break;
             }
         }
@@ -444,9 +444,9 @@ public sealed class GameStateModelSerializer : TypeModel
                     ClientType tmp10 = default(ClientType);
                     switch (tmp9)
                     {
-                        case 0: tmp10 = ClientType.Blazor; break;
-                        case 1: tmp10 = ClientType.React; break;
-                        case 2: tmp10 = ClientType.Test; break;
+                        case 0: tmp10 = ClientType.Untested; break;
+                        case 1: tmp10 = ClientType.Modern; break;
+                        case 2: tmp10 = ClientType.Legacy; break;
                         default: source.ThrowEnumException(typeof(ClientType), tmp9); break;
                     }
                     obj.ClientType = tmp10;
@@ -457,11 +457,11 @@ public sealed class GameStateModelSerializer : TypeModel
                     GameType tmp12 = default(GameType);
                     switch (tmp11)
                     {
-                        case 0: tmp12 = GameType.ByOnesAndTwos; break;
-                        case 1: tmp12 = GameType.ByThrees; break;
-                        case 2: tmp12 = GameType.ByFours; break;
-                        case 3: tmp12 = GameType.ByFoursPartnerships; break;
-                        case 4: tmp12 = GameType.BySixesPartnerships; break;
+                        case 0: tmp12 = GameType.BrutalDoubles; break;
+                        case 1: tmp12 = GameType.BlindBrutal; break;
+                        case 2: tmp12 = GameType.Brutal; break;
+                        case 3: tmp12 = GameType.Domino; break;
+                        case 4: tmp12 = GameType.Random; break;
                         default: source.ThrowEnumException(typeof(GameType), tmp11); break;
                     }
                     obj.GameType = tmp12;

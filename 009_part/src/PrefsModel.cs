@@ -1,4 +1,3 @@
-using Enums;
 using ProtoBuf;
 
 /// <summary>

@@ -61,14 +61,14 @@ public sealed class PrefsModelSerializer : TypeModel
     // Felt, 0, false or null). The field numbers 1 to 17 are the stored format, so renumbering or
     // reusing one misreads saved data.
     AIDifficulty val0 = a.AiDifficulty;
-    if(val0 != AIDifficulty.Easy)
+    if(val0 != AIDifficulty.EASY)
     {
       ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
       switch(val0)
       {
-        case AIDifficulty.Easy: ProtoWriter.WriteInt32((int)AIDifficulty.Easy, b); break;
-        case AIDifficulty.Medium: ProtoWriter.WriteInt32((int)AIDifficulty.Medium, b); break;
-        case AIDifficulty.Hard: ProtoWriter.WriteInt32((int)AIDifficulty.Hard, b); break;
+        case AIDifficulty.EASY: ProtoWriter.WriteInt32((int)AIDifficulty.EASY, b); break;
+        case AIDifficulty.MEDIUM: ProtoWriter.WriteInt32((int)AIDifficulty.MEDIUM, b); break;
+        case AIDifficulty.HARD: ProtoWriter.WriteInt32((int)AIDifficulty.HARD, b); break;
         // An undefined enum value throws here rather than being written as a raw number.
         default:
           ProtoWriter.ThrowEnumException(b, val0); break;
@@ -224,9 +224,9 @@ public sealed class PrefsModelSerializer : TypeModel
           // enum value.
           switch(raw0)
           {
-            case (int)AIDifficulty.Easy: val0 = AIDifficulty.Easy; break;
-            case (int)AIDifficulty.Medium: val0 = AIDifficulty.Medium; break;
-            case (int)AIDifficulty.Hard: val0 = AIDifficulty.Hard; break;
+            case (int)AIDifficulty.EASY: val0 = AIDifficulty.EASY; break;
+            case (int)AIDifficulty.MEDIUM: val0 = AIDifficulty.MEDIUM; break;
+            case (int)AIDifficulty.HARD: val0 = AIDifficulty.HARD; break;
             default:
               b.ThrowEnumException(typeof(AIDifficulty), raw0); break;
           }

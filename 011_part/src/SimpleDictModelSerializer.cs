@@ -45,10 +45,10 @@ instance=(global::System.Collections.Generic.KeyValuePair<string,string>)value;r
 /// must match cases 0, 1 and 2. A type not in the array gives -1.
 /// </summary>
 protected override int GetKeyImpl(global::System.Type type){return global::System.Array.IndexOf(knownTypes, type);}
-protected internal override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest){switch(key){case 0:Write((global::SimpleDictModel)value,dest);break;case 1:Write((global::ProtoBuf.KeyValuePairSurrogate<string,string>)value,dest);break;case 2:Write((global::System.Collections.Generic.KeyValuePair<string,string>)value,dest);break;}}
+protected override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest){switch(key){case 0:Write((global::SimpleDictModel)value,dest);break;case 1:Write((global::ProtoBuf.KeyValuePairSurrogate<string,string>)value,dest);break;case 2:Write((global::System.Collections.Generic.KeyValuePair<string,string>)value,dest);break;}}
 /// <summary>
 /// A key outside 0 to 2 returns null.
 /// </summary>
-protected internal override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source){switch(key){case 0: return Read((global::SimpleDictModel)value,source);case 1: return ReadSurrogate(value,source);case 2: return ReadPair(value,source);}return null;}
+protected override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source){switch(key){case 0: return Read((global::SimpleDictModel)value,source);case 1: return ReadSurrogate(value,source);case 2: return ReadPair(value,source);}return null;}
 internal static object ReadSurrogate(object value, global::ProtoBuf.ProtoReader source){return value==null?Read(default(global::ProtoBuf.KeyValuePairSurrogate<string,string>),source):Read((global::ProtoBuf.KeyValuePairSurrogate<string,string>)value,source);}
 internal static object ReadPair(object value, global::ProtoBuf.ProtoReader source){return value==null?Read(default(global::System.Collections.Generic.KeyValuePair<string,string>),source):Read((global::System.Collections.Generic.KeyValuePair<string,string>)value,source);}}
