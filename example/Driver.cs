@@ -15,6 +15,12 @@ public class Driver
         + "pan <dx> <dy> | pinch in|out | wait <seconds> | show | help | quit";
 
     readonly StringBuilder events = new StringBuilder();
+    readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+
+    /// <summary>
+    /// When true, frames are paced to the wall clock as on a device; tests leave it off.
+    /// </summary>
+    public bool Paced;
     int logSeen;
     string lastPrompt = string.Empty;
 
@@ -71,9 +77,20 @@ public class Driver
     {
         for (float t = 0; t < seconds - 0.0001f; t += FrameTime)
         {
-            Host.Step(FrameTime);
-            Watch();
+            Step();
         }
+    }
+
+    void Step()
+    {
+        if (Paced)
+        {
+            int wait = (int)(FrameTime * 1000 - clock.ElapsedMilliseconds);
+            if (wait > 0) System.Threading.Thread.Sleep(wait);
+            clock.Restart();
+        }
+        Host.Step(FrameTime);
+        Watch();
     }
 
     public bool RunUntil(Func<bool> condition, float maxSeconds)
@@ -81,8 +98,7 @@ public class Driver
         for (float t = 0; t < maxSeconds; t += FrameTime)
         {
             if (condition()) return true;
-            Host.Step(FrameTime);
-            Watch();
+            Step();
         }
         return condition();
     }
@@ -161,23 +177,23 @@ public class Driver
     {
         Vector2 p = TargetPoint(what, n);
         UIManager.TouchDown(p);
-        Host.Step(FrameTime);
+        Step();
         UIManager.TouchUp(p);
-        Host.Step(FrameTime);
+        Step();
         Run(0.2f);
     }
 
     void Stroke(Vector2 from, Vector2 to)
     {
         UIManager.TouchDown(from);
-        Host.Step(FrameTime);
+        Step();
         for (int i = 1; i <= 8; i++)
         {
             UIManager.TouchMove(Vector2.Lerp(from, to, i / 8f));
-            Host.Step(FrameTime);
+            Step();
         }
         UIManager.TouchUp(to);
-        Host.Step(FrameTime);
+        Step();
     }
 
     /// <summary>
@@ -186,7 +202,7 @@ public class Driver
     /// </summary>
     public void DragToSlot(int n)
     {
-        TargetPoint("slot", n);
+        if (n < 0 || n >= BoneGraph.instance.BoneSlots.Count) throw new DriverException("no open slot " + n);
         Vector3 slot = BoneGraph.instance.BoneSlots[n].CachedTransform.position;
         Vector3 aim = slot - new Vector3(0, 0, BoardCam.transform.position.y * 0.25f);
         Vector2 to = OnScreen(BoardCam, aim, "the place below the slot");
@@ -213,7 +229,7 @@ public class Driver
             float d = Mathf.Lerp(from, to, i / 8f) / 2;
             TouchPhase phase = i == 0 ? TouchPhase.Began : i == 8 ? TouchPhase.Ended : TouchPhase.Moved;
             Input.SetTouches(MakeTouch(0, c - new Vector2(d, 0), phase), MakeTouch(1, c + new Vector2(d, 0), phase));
-            Host.Step(FrameTime);
+            Step();
         }
         Input.SetTouches();
         Run(0.2f);

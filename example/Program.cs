@@ -8,6 +8,7 @@ public static class Program
     {
         string prefsFile = args.Length > 0 ? args[0] : "chickie-prefs.txt";
         Driver driver = new Driver(prefsFile);
+        driver.Paced = true;
         Console.WriteLine(Driver.Help);
         Console.Write(driver.Show());
         string line;

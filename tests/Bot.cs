@@ -91,8 +91,10 @@ public class Bot
     public bool Act()
     {
         if (GameManager.instance == null || GameManager.instance.State == null || BoneManager.instance.Bones == null) return false;
+        if (GameUIController.instance.ModalPanelIsShowing) return false;
         DevicePlayer me = DevicePlayer.instance;
-        if ((me.IsDealingState() || me.IsDrawingState()) && BoneYard.instance.cam.enabled && BoneYard.instance.Bones.Count > 0)
+        bool dealing = GameManager.instance.State.GameState == GameState.WaitingForStart && me.Bones.Count < BoneManager.instance.BonesPerPlayer();
+        if ((dealing || me.IsDrawingState()) && BoneYard.instance.cam.enabled && BoneYard.instance.Bones.Count > 0)
         {
             Do("tap yard 0");
             return true;

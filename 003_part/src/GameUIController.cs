@@ -81,6 +81,7 @@ public class GameUIController : MonoBehaviour
 	{
 		if (ModalPanelIsShowing) return;
 		FxManager.instance.PlayButtonPressAudioClip();
+		drawButton.HideAndDisable(); // one draw a turn
 		DevicePlayer.instance.DrawRequest = true;
 	}
 
@@ -88,6 +89,7 @@ public class GameUIController : MonoBehaviour
 	{
 		if (ModalPanelIsShowing) return;
 		FxManager.instance.PlayButtonPressAudioClip();
+		passButton.HideAndDisable();
 		DevicePlayer.instance.PassRequest = true;
 	}
 
