@@ -16,6 +16,8 @@ public static class Program
         {
             Console.Write(driver.Execute(line));
         }
+        if (!driver.Quit) driver.Execute("quit"); // the program ends as the player leaves it
+
         return 0;
     }
 }
