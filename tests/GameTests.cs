@@ -168,6 +168,28 @@ public class GameTests
         Assert.Equal((PlayerTurnStates)0, seat.TurnStates);
     }
 
+    [Fact]
+    public void TheBoardPansPinchZoomsAndReframesOnATapWhenNothingIsInView()
+    {
+        Bot bot = Resume(Saved(GameState.GameInProgress_NextPlayMade, 0, "0:0 3:4", "4:4 4:6", Opening()));
+        Transform cam = BoneGraph.instance.camTransform;
+        bot.Driver.Run(2);
+        Vector3 start = cam.position;
+        bot.Do("pan 100 0");
+        Assert.True(cam.position.x < start.x);
+        float height = cam.position.y;
+        bot.Do("pinch in");
+        Assert.True(cam.position.y > height);
+        height = cam.position.y;
+        bot.Do("pinch out");
+        Assert.True(cam.position.y < height);
+        for (int i = 0; i < 4; i++) bot.Do("pan 400 0");
+        Assert.False(BoneGraph.instance.AreBonesOrSlotsVisible());
+        bot.Do("tap table");
+        bot.Driver.Run(2);
+        Assert.False(BoneGraph.instance.AreBonesOrSlotsVisible(), cam.position + " " + BoneGraph.instance.State);
+    }
+
     [Theory]
     [InlineData(6, new[] { BonePosition.North, BonePosition.South, BonePosition.East, BonePosition.West })]
     [InlineData(9, new[] { BonePosition.East, BonePosition.West, BonePosition.EE, BonePosition.EW, BonePosition.WE, BonePosition.WW })]
