@@ -55,13 +55,13 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
             ProtoWriter.WriteSByte(val3, dest);
         }
         BonePosition val4 = obj.Position;
-        // Armleft is wire value 0 and is omitted like the zero ids. Read never assigns Position
+        // North is wire value 0 and is omitted like the zero ids. Read never assigns Position
         // when field 4 is absent, so the object keeps whatever Position it already holds.
         if (val4 != BonePosition.North)
         {
             ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
             // These wire numbers are fixed by this mapping, not by the enum's numeric values.
-            // Changing a pairing here or in Read breaks stored data, for example 8 meaning Head.
+            // Changing a pairing here or in Read breaks stored data, for example 8 meaning None.
             switch (val4)
             {
                 case BonePosition.North:

@@ -247,7 +247,7 @@ public class AIPlayer
         observedRankOpponentDoesntHold = -1;
 
         // A pass proves the opponent holds nothing that fits only when passing was forced
-        // (MustPassTurn) or the boneyard is empty. A voluntary pass proves nothing.
+        // (DoneDrawing) or the boneyard is empty. A voluntary pass proves nothing.
         if (newState == PlayerTurnStates.Pass
             && (player.HasTurnState(PlayerTurnStates.DoneDrawing) || BoneYard.instance.Bones.Count == 0))
         {
@@ -313,7 +313,7 @@ public class AIPlayer
                     StartCoroutine("Deal");
                     break;
                 case PlayerTurnStates.Drawing:
-                    // Drawing is added to the current flags instead of replacing them, so MustPlay
+                    // Drawing is added to the current flags instead of replacing them, so Playing
                     // stays set while Draw runs.
                     TurnStates |= newState;
                     StartCoroutine("Draw");
@@ -386,7 +386,7 @@ public class AIPlayer
         PickedBoneSlot = null;
 
         // One pass per loop: an opening move, a forced pass or draw, or a chosen play. After a
-        // draw, MustPassTurn is set and the loop runs again with the new hand.
+        // draw, DoneDrawing is set and the loop runs again with the new hand.
         while (!(HasTurnState(PlayerTurnStates.DonePlaying) || HasTurnState(PlayerTurnStates.Pass)))
         {
             PickedBone = CheckForRoundOpeningMove();
@@ -409,7 +409,7 @@ public class AIPlayer
             {
                 case 0:
                     // The player passes only when drawing is not possible. Otherwise it asks to
-                    // draw and waits for Draw to report MustPassTurn before looking at the hand
+                    // draw and waits for Draw to report DoneDrawing before looking at the hand
                     // again.
                     if (HasTurnState(PlayerTurnStates.DoneDrawing) || BoneYard.instance.Bones.Count == 0)
                     {
@@ -505,7 +505,7 @@ public class AIPlayer
     {
         GameManager.instance.ResumingGame = false;
 
-        // An empty boneyard ends Draw without reporting MustPassTurn.
+        // An empty boneyard ends Draw without reporting DoneDrawing.
         if (BoneYard.instance.bones.Count == 0)
         {
             yield break;

@@ -142,7 +142,7 @@ public sealed class GameStateModelSerializer : TypeModel
             ProtoBuf.ProtoWriter.WriteSByte(tmp3, dest);
         }
         BonePosition tmp4 = obj.Position;
-        // TopLeft is written as 0 and is the default, so it is omitted. The wire numbers are fixed
+        // North is written as 0 and is the default, so it is omitted. The wire numbers are fixed
         // by this switch, not by the enum declaration: reordering the enum members does not change
         // stored data. A new member needs a case here and in Read, or ThrowEnumException throws.
         if (tmp4 != BonePosition.North)
@@ -271,8 +271,8 @@ public sealed class GameStateModelSerializer : TypeModel
             ProtoBuf.ProtoWriter.WriteByte(tmp6, dest);
         }
         GameState tmp7 = obj.GameState;
-        // EmptyReady, written as 0, is the default and is omitted. The same rule holds for Blazor
-        // in field 8 and ByOnesAndTwos in field 9.
+        // EmptyReady, written as 0, is the default and is omitted. The same rule holds for Untested
+        // in field 8 and BrutalDoubles in field 9.
         if (tmp7 != GameState.EmptyReady)
         {
             ProtoBuf.ProtoWriter.WriteFieldHeader(7, ProtoBuf.WireType.Variant, dest);

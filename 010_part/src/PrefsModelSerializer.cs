@@ -57,7 +57,7 @@ public sealed class PrefsModelSerializer : TypeModel
     // Only PrefsModel's own fields are written below, so a subclass is rejected rather than
     // silently losing its extra state.
     if(a.GetType() != typeof(PrefsModel)) TypeModel.ThrowUnexpectedSubtype(typeof(PrefsModel), a.GetType());
-    // Each field is written only when it differs from its default (Easy, BrutalDoubles, Untested,
+    // Each field is written only when it differs from its default (EASY, BrutalDoubles, Untested,
     // Felt, 0, false or null). The field numbers 1 to 17 are the stored format, so renumbering or
     // reusing one misreads saved data.
     AIDifficulty val0 = a.AiDifficulty;
