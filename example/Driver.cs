@@ -300,6 +300,8 @@ public class Driver
         DevicePlayer me = DevicePlayer.instance;
         s.AppendLine("shelf: " + string.Join(", ", me.Bones.Select((b, i) => i + ": " + Name(b))) + (me.PickedBone != null ? " (picked " + Name(me.PickedBone) + ")" : ""));
         s.AppendLine("yard: " + BoneYard.instance.Bones.Count + " dominos face down");
+        ChickieMusicNotes notes = UnityEngine.Object.FindObjectOfType<ChickieMusicNotes>();
+        if (notes != null && notes.transform.parent != null) s.AppendLine("music notes over " + Name(notes.transform.parent.GetComponent<Bone>()));
     }
 }
 
