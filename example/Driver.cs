@@ -197,15 +197,21 @@ public class Driver
     }
 
     /// <summary>
+    /// Where the finger goes to drop the picked domino on the n-th open slot.
+    /// </summary>
+    public static Vector3 AimBelowSlot(int n)
+    {
+        return BoneGraph.instance.BoneSlots[n].CachedTransform.position - new Vector3(0, 0, BoardCam.transform.position.y * 0.25f);
+    }
+
+    /// <summary>
     /// Drags the picked domino onto an open slot. The board lifts the domino a quarter of the
     /// camera's height up the screen from the finger, so the finger aims that far below the slot.
     /// </summary>
     public void DragToSlot(int n)
     {
         if (n < 0 || n >= BoneGraph.instance.BoneSlots.Count) throw new DriverException("no open slot " + n);
-        Vector3 slot = BoneGraph.instance.BoneSlots[n].CachedTransform.position;
-        Vector3 aim = slot - new Vector3(0, 0, BoardCam.transform.position.y * 0.25f);
-        Vector2 to = OnScreen(BoardCam, aim, "the place below the slot");
+        Vector2 to = OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
         Stroke(ViewCenter(BoardCam), to);
         Run(0.5f);
     }

@@ -37,6 +37,28 @@ public class Bot
         return button != null && button.gameObject.active && !button.IsHidden() && button.controlIsEnabled;
     }
 
+    /// <summary>
+    /// Stores a saved game the way GameManager.Save does, makes it the last game, and reopens the menu.
+    /// </summary>
+    public void StoreGameAndReopenMenu(GameStateModel game)
+    {
+        SimpleDictModel saves = new SimpleDictModel();
+        saves.Dict = new System.Collections.Generic.Dictionary<string, string>();
+        using (MemoryStream ms = new MemoryStream())
+        {
+            new GameStateModelSerializer().Serialize(ms, game);
+            saves.Dict[game.GameId] = Convert.ToBase64String(ms.ToArray());
+        }
+        using (MemoryStream ms = new MemoryStream())
+        {
+            new SimpleDictModelSerializer().Serialize(ms, saves);
+            PlayerPrefs.SetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, Convert.ToBase64String(ms.ToArray()));
+        }
+        Prefs.instance.Ser.LastGameId = game.GameId;
+        Application.LoadLevel(Constants.MENU_SCENE);
+        Driver.Run(0.2f);
+    }
+
     public void NewGame(byte setSize, AIDifficulty difficulty, byte doubleBlank = 0)
     {
         Do("press playNowCpuButton");
@@ -74,8 +96,7 @@ public class Bot
         Camera cam = BoneGraph.instance.cam;
         for (int tries = 0; tries < 12; tries++)
         {
-            Vector3 aim = BoneGraph.instance.BoneSlots[slot].CachedTransform.position - new Vector3(0, 0, cam.transform.position.y * 0.25f);
-            Vector3 p = cam.WorldToScreenPoint(aim);
+            Vector3 p = cam.WorldToScreenPoint(Driver.AimBelowSlot(slot));
             Rect view = cam.pixelRect;
             float margin = 20;
             float dx = p.x < view.x + margin ? 60 : p.x > (view.x + view.width) - margin ? -60 : 0;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -71,21 +70,8 @@ public class GameTests
     static Bot Resume(GameStateModel game, AIDifficulty difficulty = AIDifficulty.EASY)
     {
         Bot bot = new Bot();
-        Dictionary<string, string> saves = new Dictionary<string, string>();
-        using (MemoryStream ms = new MemoryStream())
-        {
-            new GameStateModelSerializer().Serialize(ms, game);
-            saves[game.GameId] = Convert.ToBase64String(ms.ToArray());
-        }
-        using (MemoryStream ms = new MemoryStream())
-        {
-            new SimpleDictModelSerializer().Serialize(ms, new SimpleDictModel { Dict = saves });
-            PlayerPrefs.SetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, Convert.ToBase64String(ms.ToArray()));
-        }
-        Prefs.instance.Ser.LastGameId = game.GameId;
         Prefs.instance.Ser.AiDifficulty = difficulty;
-        Application.LoadLevel(Constants.MENU_SCENE);
-        bot.Driver.Run(0.2f);
+        bot.StoreGameAndReopenMenu(game);
         bot.Do("press resumeButton");
         return bot;
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -22,21 +21,7 @@ public class MenuTests
         state.NumPlayers = 2;
         state.RoundNumber = 3;
         state.GameOver = true;
-        SimpleDictModel saves = new SimpleDictModel();
-        saves.Dict = new System.Collections.Generic.Dictionary<string, string>();
-        using (MemoryStream ms = new MemoryStream())
-        {
-            new GameStateModelSerializer().Serialize(ms, state);
-            saves.Dict[state.GameId] = Convert.ToBase64String(ms.ToArray());
-        }
-        using (MemoryStream ms = new MemoryStream())
-        {
-            new SimpleDictModelSerializer().Serialize(ms, saves);
-            PlayerPrefs.SetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, Convert.ToBase64String(ms.ToArray()));
-        }
-        Prefs.instance.Ser.LastGameId = state.GameId;
-        Application.LoadLevel(Constants.MENU_SCENE);
-        bot.Driver.Run(0.1f);
+        bot.StoreGameAndReopenMenu(state);
     }
 
     // Job 1.
