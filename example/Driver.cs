@@ -183,16 +183,17 @@ public class Driver
         Run(0.2f);
     }
 
-    void Stroke(Vector2 from, Vector2 to)
+    // The finger goes where the target shows in each frame, so it follows a moving camera.
+    void Stroke(Vector2 from, Func<Vector2> to)
     {
         UIManager.TouchDown(from);
         Step();
         for (int i = 1; i <= 8; i++)
         {
-            UIManager.TouchMove(Vector2.Lerp(from, to, i / 8f));
+            UIManager.TouchMove(Vector2.Lerp(from, to(), i / 8f));
             Step();
         }
-        UIManager.TouchUp(to);
+        UIManager.TouchUp(to());
         Step();
     }
 
@@ -205,21 +206,47 @@ public class Driver
     }
 
     /// <summary>
-    /// Drags the picked domino onto an open slot. The board lifts the domino a quarter of the
-    /// camera's height up the screen from the finger, so the finger aims that far below the slot.
+    /// Where the finger goes in this frame: the board sets the domino a quarter of the camera's height
+    /// up the screen from the point the finger's ray hits, and that may be the top of a slot or bone
+    /// rather than the table, so the aim is corrected as the person would, watching the domino.
+    /// </summary>
+    static Vector2 FingerOnSlot(int n)
+    {
+        Vector3 slot = BoneGraph.instance.BoneSlots[n].CachedTransform.position, aim = AimBelowSlot(n), best = aim;
+        float bestMiss = float.PositiveInfinity;
+        RaycastHit hit;
+        for (int i = 0; i < 12 && Physics.Raycast(BoardCam.ScreenPointToRay(BoardCam.WorldToScreenPoint(aim)), out hit, Mathf.Infinity, BoardCam.cullingMask); i++)
+        {
+            Vector3 miss = slot - (hit.point + new Vector3(0, 0, BoardCam.transform.position.y * 0.25f));
+            miss.y = 0;
+            if (miss.magnitude < bestMiss)
+            {
+                bestMiss = miss.magnitude;
+                best = aim;
+            }
+            aim += miss * (i < 6 ? 1f : 0.5f);
+        }
+        return BoardCam.WorldToScreenPoint(best);
+    }
+
+    /// <summary>
+    /// Drags the picked domino onto an open slot, the finger below the slot so the lifted domino
+    /// lands on it.
     /// </summary>
     public void DragToSlot(int n)
     {
+        if (BoneGraph.instance == null) throw new DriverException("no table on the screen");
         if (n < 0 || n >= BoneGraph.instance.BoneSlots.Count) throw new DriverException("no open slot " + n);
-        Vector2 to = OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
-        Stroke(ViewCenter(BoardCam), to);
+        OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
+        Vector2 to = FingerOnSlot(n); // the finger starts beside it, so the move is a drag and not a tap
+        Stroke(to + new Vector2(to.x > ViewCenter(BoardCam).x ? -60 : 60, 0), () => FingerOnSlot(n));
         Run(0.5f);
     }
 
     public void Pan(float dx, float dy)
     {
         Vector2 from = TargetPoint("table", 0);
-        Stroke(from, from + new Vector2(dx, dy));
+        Stroke(from, () => from + new Vector2(dx, dy));
         Run(0.2f);
     }
 

@@ -1,6 +1,10 @@
 // Starts the game on the engine stand-in: chickie [playerprefs-file]. One command a line on
-// standard input; the screen is printed after each.
+// standard input; the screen is printed after each. Between commands the game runs on in real
+// time, and what happened meanwhile is printed with the next screen.
 using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
 
 public static class Program
 {
@@ -11,10 +15,22 @@ public static class Program
         driver.Paced = true;
         Console.WriteLine(Driver.Help);
         Console.Write(driver.Show());
-        string line;
-        while (!driver.Quit && (line = Console.ReadLine()) != null)
+        BlockingCollection<string> lines = new BlockingCollection<string>();
+        Thread reader = new Thread(() =>
         {
-            Console.Write(driver.Execute(line));
+            string read;
+            while ((read = Console.ReadLine()) != null) lines.Add(read);
+            lines.CompleteAdding();
+        });
+        reader.IsBackground = true;
+        reader.Start();
+        string line;
+        while (!driver.Quit && !lines.IsCompleted)
+        {
+            // While the player types, the player is at the keys: a domino picked stays in hand.
+            Input.keyHeld = !lines.TryTake(out line);
+            if (line != null) Console.Write(driver.Execute(line));
+            else driver.Run(Driver.FrameTime);
         }
         if (!driver.Quit) driver.Execute("quit"); // the program ends as the player leaves it
 

@@ -120,13 +120,16 @@ public class Bot
             Do("tap yard 0");
             return true;
         }
-        if (!me.IsPlayingState() || me.IsDrawingState()) return false;
+        if (!me.IsPlayingState() || me.IsDrawingState() || BoneYard.instance.cam.enabled) return false;
         Tuple<int, int> move = FindMove();
         if (move != null)
         {
+            Driver.RunUntil(() => BoneGraph.instance.State != BoneGraphState.reframe, 3); // the board's camera settles
             Reach(move.Item2);
             Do("tap shelf " + move.Item1);
+            Bone picked = me.PickedBone;
             Do("drag slot " + move.Item2);
+            Assert(BoneGraph.instance.Bones.Contains(picked), "drag slot " + move.Item2 + " missed:\n" + Driver.Show());
             return true;
         }
         if (Visible("drawButton"))

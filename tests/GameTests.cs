@@ -116,8 +116,6 @@ public class GameTests
         Assert.True(bot.PlayUntil(() => game.RoundNumber == 1 && BoneGraph.instance.Bones.Count >= 3 && TurnOf(DevicePlayer.instance), 2000), bot.Driver.Show());
         string board = Board(), mine = Hand(DevicePlayer.instance), theirs = Hand(AIPlayer.instance);
         int yard = BoneYard.instance.Bones.Count, scored = DevicePlayer.instance.PointsInGame();
-        bot.Do("press optionsPanelButton");
-        bot.Do("press optionsMenuButton");
         bot.Do("quit");
 
         Bot next = new Bot(bot.PrefsFile);

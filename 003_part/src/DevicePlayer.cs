@@ -197,6 +197,8 @@ public class DevicePlayer : BasePlayer
 				if(HilitedBone != null || PickedBone != null) {
 					noInputCount++;
 				}
+			} else {
+				noInputCount = 0;
 			}
 			if(noInputCount >= 5) {
 				HilitedBone = null;

@@ -226,8 +226,8 @@ public class GameManager : MonoBehaviour
 		{
 			NetManager.OnDoPlayerTurnState(this, player, (PlayerTurnStates)0);
 		}
-		Save();
 		OnDoGameState(this, GameState.GameInProgress_WaitingForOpening);
+		Save();
 	}
 
 	public void OnPlayBone(BoneGraphNodeModel playNode)
@@ -270,8 +270,8 @@ public class GameManager : MonoBehaviour
 		}
 		NetManager.OnDoPlayerTurnState(this, player, (PlayerTurnStates)0);
 		State.CurrentTurnPlayer = (byte)((player.PlayerIndex + 1) % Players.Count);
-		Save();
 		OnDoGameState(this, State.GameState);
+		Save();
 	}
 
 	bool IsRoundOver(BasePlayer player)

@@ -48,7 +48,7 @@ namespace UnityEngine
             Debug.Errors.Clear();
             Log.Clear();
             QuitRequested = false;
-            Random.seed = 0;
+            Random.seed = Environment.TickCount; // a new deal at each start, as on a device
             global::UIManager.Reset();
             PlayerPrefs.Reset();
             Resources.Reset();
