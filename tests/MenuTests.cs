@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -187,5 +191,43 @@ public class MenuTests
         bot.Driver.Run(0.5f);
         Assert.True(Host.QuitRequested);
         Assert.Empty(Debug.Errors);
+    }
+
+    // A player at the console who types a line, then nothing more.
+    class TypingThenIdle : TextReader
+    {
+        readonly Queue<string> lines;
+
+        public TypingThenIdle(params string[] typed) { lines = new Queue<string>(typed); }
+
+        public override string ReadLine()
+        {
+            if (lines.Count > 0) return lines.Dequeue();
+            Thread.Sleep(Timeout.Infinite);
+            return null;
+        }
+    }
+
+    // Job 7 from the start: the game runs on between commands, so the quit button ends the program.
+    [Fact]
+    public void TheQuitButtonEndsTheProgramWithNoFurtherCommand()
+    {
+        TextReader stdin = Console.In;
+        TextWriter stdout = Console.Out;
+        StringWriter screen = new StringWriter();
+        Console.SetIn(new TypingThenIdle("drag slot 0", "press quitButton"));
+        Console.SetOut(screen);
+        try
+        {
+            Task<int> run = Task.Run(() => Program.Main(new[] { new Bot().PrefsFile }));
+            Assert.True(run.Wait(5000));
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+            Console.SetOut(stdout);
+        }
+        Assert.Contains("no table on the screen", screen.ToString());
+        Assert.Contains("prompt: Thanks for playing!", screen.ToString());
     }
 }
