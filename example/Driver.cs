@@ -200,7 +200,7 @@ public class Driver
     /// <summary>
     /// Where the finger goes to drop the picked domino on the n-th open slot.
     /// </summary>
-    public static Vector3 AimBelowSlot(int n)
+    static Vector3 AimBelowSlot(int n)
     {
         return BoneGraph.instance.BoneSlots[n].CachedTransform.position - new Vector3(0, 0, BoardCam.transform.position.y * 0.25f);
     }
@@ -210,7 +210,7 @@ public class Driver
     /// up the screen from the point the finger's ray hits, and that may be the top of a slot or bone
     /// rather than the table, so the aim is corrected as the person would, watching the domino.
     /// </summary>
-    static Vector2 FingerOnSlot(int n)
+    public static Vector2 FingerOnSlot(int n)
     {
         Vector3 slot = BoneGraph.instance.BoneSlots[n].CachedTransform.position, aim = AimBelowSlot(n), best = aim;
         float bestMiss = float.PositiveInfinity;
@@ -239,6 +239,7 @@ public class Driver
         if (n < 0 || n >= BoneGraph.instance.BoneSlots.Count) throw new DriverException("no open slot " + n);
         OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
         Vector2 to = FingerOnSlot(n); // the finger starts beside it, so the move is a drag and not a tap
+        if (!BoardCam.pixelRect.Contains(to)) throw new DriverException("the place below the slot is off the screen");
         Stroke(to + new Vector2(to.x > ViewCenter(BoardCam).x ? -60 : 60, 0), () => FingerOnSlot(n));
         Run(0.5f);
     }
