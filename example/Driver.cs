@@ -198,26 +198,20 @@ public class Driver
     }
 
     /// <summary>
-    /// Where the finger goes to drop the picked domino on the n-th open slot.
+    /// Where the finger goes to drop the picked domino on the n-th open slot: the board sets the
+    /// domino a quarter of the camera's height up the screen from the point the finger's ray hits,
+    /// and that may be the top of a slot or bone rather than the table, so the aim is corrected as
+    /// the person would, watching the domino.
     /// </summary>
-    static Vector3 AimBelowSlot(int n)
+    public static Vector3 AimBelowSlot(int n)
     {
-        return BoneGraph.instance.BoneSlots[n].CachedTransform.position - new Vector3(0, 0, BoardCam.transform.position.y * 0.25f);
-    }
-
-    /// <summary>
-    /// Where the finger goes in this frame: the board sets the domino a quarter of the camera's height
-    /// up the screen from the point the finger's ray hits, and that may be the top of a slot or bone
-    /// rather than the table, so the aim is corrected as the person would, watching the domino.
-    /// </summary>
-    public static Vector2 FingerOnSlot(int n)
-    {
-        Vector3 slot = BoneGraph.instance.BoneSlots[n].CachedTransform.position, aim = AimBelowSlot(n), best = aim;
+        Vector3 slot = BoneGraph.instance.BoneSlots[n].CachedTransform.position, lift = new Vector3(0, 0, BoardCam.transform.position.y * 0.25f);
+        Vector3 aim = slot - lift, best = aim;
         float bestMiss = float.PositiveInfinity;
         RaycastHit hit;
         for (int i = 0; i < 12 && Physics.Raycast(BoardCam.ScreenPointToRay(BoardCam.WorldToScreenPoint(aim)), out hit, Mathf.Infinity, BoardCam.cullingMask); i++)
         {
-            Vector3 miss = slot - (hit.point + new Vector3(0, 0, BoardCam.transform.position.y * 0.25f));
+            Vector3 miss = slot - (hit.point + lift);
             miss.y = 0;
             if (miss.magnitude < bestMiss)
             {
@@ -226,7 +220,7 @@ public class Driver
             }
             aim += miss * (i < 6 ? 1f : 0.5f);
         }
-        return BoardCam.WorldToScreenPoint(best);
+        return best;
     }
 
     /// <summary>
@@ -237,10 +231,9 @@ public class Driver
     {
         if (BoneGraph.instance == null) throw new DriverException("no table on the screen");
         if (n < 0 || n >= BoneGraph.instance.BoneSlots.Count) throw new DriverException("no open slot " + n);
-        OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
-        Vector2 to = FingerOnSlot(n); // the finger starts beside it, so the move is a drag and not a tap
-        if (!BoardCam.pixelRect.Contains(to)) throw new DriverException("the place below the slot is off the screen");
-        Stroke(to + new Vector2(to.x > ViewCenter(BoardCam).x ? -60 : 60, 0), () => FingerOnSlot(n));
+        Vector2 to = OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
+        // The finger starts beside it, so the move is a drag and not a tap.
+        Stroke(to + new Vector2(to.x > ViewCenter(BoardCam).x ? -60 : 60, 0), () => BoardCam.WorldToScreenPoint(AimBelowSlot(n)));
         Run(0.5f);
     }
 

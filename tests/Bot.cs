@@ -96,7 +96,7 @@ public class Bot
         Camera cam = BoneGraph.instance.cam;
         for (int tries = 0; tries < 12; tries++)
         {
-            Vector2 p = Driver.FingerOnSlot(slot);
+            Vector3 p = cam.WorldToScreenPoint(Driver.AimBelowSlot(slot));
             Rect view = cam.pixelRect;
             float margin = 20;
             float dx = p.x < view.x + margin ? 60 : p.x > (view.x + view.width) - margin ? -60 : 0;
