@@ -232,8 +232,15 @@ public class Driver
         if (BoneGraph.instance == null) throw new DriverException("no table on the screen");
         if (n < 0 || n >= BoneGraph.instance.BoneSlots.Count) throw new DriverException("no open slot " + n);
         Vector2 to = OnScreen(BoardCam, AimBelowSlot(n), "the place below the slot");
+        BoneSlot slot = BoneGraph.instance.BoneSlots[n];
+        // Once the slot is gone from the board, the finger goes on to the last point it aimed at.
+        Func<Vector2> aim = () =>
+        {
+            if (BoneGraph.instance == null || n >= BoneGraph.instance.BoneSlots.Count || BoneGraph.instance.BoneSlots[n] != slot) slot = null;
+            return slot == null ? to : to = BoardCam.WorldToScreenPoint(AimBelowSlot(n));
+        };
         // The finger starts beside it, so the move is a drag and not a tap.
-        Stroke(to + new Vector2(to.x > ViewCenter(BoardCam).x ? -60 : 60, 0), () => BoardCam.WorldToScreenPoint(AimBelowSlot(n)));
+        Stroke(to + new Vector2(to.x > ViewCenter(BoardCam).x ? -60 : 60, 0), aim);
         Run(0.5f);
     }
 

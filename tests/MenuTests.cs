@@ -230,4 +230,19 @@ public class MenuTests
         Assert.Contains("no table on the screen", screen.ToString());
         Assert.Contains("prompt: Thanks for playing!", screen.ToString());
     }
+
+    // The spinner lesson takes the board's open slots away two seconds after its last prompt; a
+    // drag under way then lets go at the last point it aimed at, and the host goes on.
+    [Fact]
+    public void ADragWhoseSlotGoesFromTheBoardLetsGoAndTheHostGoesOn()
+    {
+        Bot bot = TutorialTests.StartLesson(4);
+        Assert.True(bot.Driver.RunUntil(() => MessageManager.Instance().messageDisplays[0].spriteText.Text == "> After the Opening, any of the Spinner's 4 toes may be played.", 10));
+        bot.Driver.Run(1.8f);
+        Assert.Equal(1, BoneGraph.instance.Bones.Count);
+        string screen = bot.Driver.Execute("drag slot 0");
+        Assert.Contains("[game scene]", screen);
+        Assert.Contains("board: 6:6 (opener), 5:6 on 6:6 at North", screen);
+        Assert.Empty(Debug.Errors);
+    }
 }

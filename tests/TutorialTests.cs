@@ -104,8 +104,8 @@ public class TutorialTests
         Assert.Empty(Debug.Errors);
     }
 
-    // Loads the game scene in tutorial mode at the lesson and runs until it waits for the player.
-    static Bot AtLesson(int lesson)
+    // Loads the game scene in tutorial mode at the lesson.
+    internal static Bot StartLesson(int lesson)
     {
         Bot bot = new Bot();
         // The driver's press would also run 0.2 s; the index has to be set before TutorialTask reads it.
@@ -113,6 +113,13 @@ public class TutorialTests
         Assert.True(bot.Driver.RunUntil(() => TutorialManager.instance != null, 1));
         TutorialManager.instance.curTaskIndex = lesson;
         TutorialManager.instance.HighestTaskIndex = lesson;
+        return bot;
+    }
+
+    // ... and runs until the lesson waits for the player.
+    static Bot AtLesson(int lesson)
+    {
+        Bot bot = StartLesson(lesson);
         Assert.True(bot.Driver.RunUntil(() => TutorialManager.instance.CurTask != null && !GameUIController.instance.ModalPanelIsShowing, 10));
         Assert.Equal(TutorialManager.instance.TutTasks[lesson], TutorialManager.instance.CurTask);
         return bot;
