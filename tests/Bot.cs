@@ -38,23 +38,11 @@ public class Bot
     }
 
     /// <summary>
-    /// Stores a saved game the way GameManager.Save does, makes it the last game, and reopens the menu.
+    /// Stores a saved game through GameManager.Store, which makes it the last game, and reopens the menu.
     /// </summary>
     public void StoreGameAndReopenMenu(GameStateModel game)
     {
-        SimpleDictModel saves = new SimpleDictModel();
-        saves.Dict = new System.Collections.Generic.Dictionary<string, string>();
-        using (MemoryStream ms = new MemoryStream())
-        {
-            new GameStateModelSerializer().Serialize(ms, game);
-            saves.Dict[game.GameId] = Convert.ToBase64String(ms.ToArray());
-        }
-        using (MemoryStream ms = new MemoryStream())
-        {
-            new SimpleDictModelSerializer().Serialize(ms, saves);
-            PlayerPrefs.SetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, Convert.ToBase64String(ms.ToArray()));
-        }
-        Prefs.instance.Ser.LastGameId = game.GameId;
+        GameManager.Store(game);
         Application.LoadLevel(Constants.MENU_SCENE);
         Driver.Run(0.2f);
     }

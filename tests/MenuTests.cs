@@ -16,7 +16,7 @@ public class MenuTests
         return Host.Log.Contains(entry);
     }
 
-    // Writes a saved game past round 0 and over, the way GameManager.Save does, and reopens the menu.
+    // Writes a saved game past round 0 and over through GameManager.Store and reopens the menu.
     static void SaveGameOverAndReopenMenu(Bot bot)
     {
         GameStateModel state = new GameStateModel();

@@ -349,8 +349,7 @@ public class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Writes the game into PlayerPrefs: base64 of a SimpleDictModel keyed by GameId whose values
-	/// are base64 GameStateModels. Preferences are saved with it.
+	/// Writes the game with its players into PlayerPrefs.
 	/// </summary>
 	public void Save()
 	{
@@ -360,22 +359,31 @@ public class GameManager : MonoBehaviour
 		{
 			State.PlayerStates[player.PlayerIndex] = player.GetState();
 		}
+		Store(State);
+	}
+
+	/// <summary>
+	/// Writes a game into PlayerPrefs, base64 of a SimpleDictModel keyed by GameId whose values
+	/// are base64 GameStateModels, and makes it the last game. Preferences are saved with it.
+	/// </summary>
+	public static void Store(GameStateModel state)
+	{
 		SimpleDictModel saves = LoadSaves();
 		using (MemoryStream ms = new MemoryStream())
 		{
-			new GameStateModelSerializer().Serialize(ms, State);
-			saves.Dict[State.GameId] = Convert.ToBase64String(ms.ToArray());
+			new GameStateModelSerializer().Serialize(ms, state);
+			saves.Dict[state.GameId] = Convert.ToBase64String(ms.ToArray());
 		}
 		using (MemoryStream ms = new MemoryStream())
 		{
 			new SimpleDictModelSerializer().Serialize(ms, saves);
 			PlayerPrefs.SetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, Convert.ToBase64String(ms.ToArray()));
 		}
-		Prefs.instance.Ser.LastGameId = State.GameId;
+		Prefs.instance.Ser.LastGameId = state.GameId;
 		Prefs.instance.Save();
 	}
 
-	SimpleDictModel LoadSaves()
+	static SimpleDictModel LoadSaves()
 	{
 		SimpleDictModel saves = null;
 		string encoded = PlayerPrefs.GetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, string.Empty);
