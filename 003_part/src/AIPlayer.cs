@@ -947,7 +947,7 @@ public class AIPlayer
         // hard turn always attempts the simulation when the count fits.
         if (SimHandsPerSecond > 100u)
         {
-            long totalCalculations = (int)SimOpponentHands.Count * CandidateMoves.Count;
+            long totalCalculations = (long)SimOpponentHands.Count * CandidateMoves.Count;
             long estimatedRuntimeMs = Mathf.CeilToInt(totalCalculations / (long)SimHandsPerSecond);
 
             // The estimate divides by SimHandsPerSecond, so it is in seconds despite its name. It
@@ -1297,9 +1297,7 @@ public class AIPlayer
     {
         if (Prefs.instance.Ser.DoubleBlankPoints > 0 && SimEvalMove.SelfBone.IsDoubleBlank())
         {
-            // This writes the a-priori table, not the a-posteriori one, and adds 1 once for each
-            // simulated opponent hand.
-            CandidateAPrioriMoveRank[SimEvalMove] += 1;
+            CandidateAPostioriMoveRank[SimEvalMove] += 1;
 
             return;
         }

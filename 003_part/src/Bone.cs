@@ -207,7 +207,7 @@ public class Bone : MonoBehaviour {
 		}
 		
 		Vector3 fromDevicePlayerTowardOtherBone = Vector3.zero;
-		if (HitBone.IsDouble()) {
+		if (HitBone.IsDouble() && HitBone.CachedParentBone != null) {
 			// If it's a double, step back and calculate relationship to the that bine's playdir source
 			fromDevicePlayerTowardOtherBone = CachedRigidBody.position - HitBone.CachedParentBone.FirstChickieParent().CachedRigidBody.position;
 		} else {

@@ -233,6 +233,9 @@ public class BoneManager : MonoBehaviour
     {
       foreach (Bone bone in bones)
       {
+        if (bone == null) {
+          continue;
+        }
         if (bone.TopRank == topRank && bone.BottomRank == bottomRank) {
           return bone;
         }
