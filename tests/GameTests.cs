@@ -71,6 +71,7 @@ public class GameTests
     {
         Bot bot = new Bot();
         Prefs.instance.Ser.AiDifficulty = difficulty;
+        Prefs.instance.Ser.DoubleBlankPoints = game.DoubleBlankPoints; // the menu's choice the game began with, which the computer reads
         bot.StoreGameAndReopenMenu(game);
         bot.Do("press resumeButton");
         return bot;
@@ -279,11 +280,7 @@ public class GameTests
         nodes.Add(N(1, "0:1", "1:5", BonePosition.North));
         nodes.Add(N(0, "0:2", "2:5", BonePosition.North));
         nodes.Add(N(1, "0:3", "3:5", BonePosition.North));
-        Bot bot = new Bot();
-        Prefs.instance.Ser.AiDifficulty = AIDifficulty.HARD;
-        Prefs.instance.Ser.DoubleBlankPoints = 50; // the menu's choice, which the computer reads
-        bot.StoreGameAndReopenMenu(Saved(GameState.GameInProgress_NextPlayMade, 1, "1:1 2:6 3:4", "0:0 0:4 0:6", nodes, 50));
-        bot.Do("press resumeButton");
+        Bot bot = Resume(Saved(GameState.GameInProgress_NextPlayMade, 1, "1:1 2:6 3:4", "0:0 0:4 0:6", nodes, 50), AIDifficulty.HARD);
         Assert.True(bot.Driver.RunUntil(() => AIPlayer.instance.Bones.Count < 3, 60), bot.Driver.Show());
         Assert.Contains(BoneOf("0:0"), BoneGraph.instance.Bones);
     }
