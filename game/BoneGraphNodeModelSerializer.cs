@@ -28,41 +28,41 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
     {
         // Only exact BoneGraphNodeModel instances are written, since a subtype's extra members
         // would be silently dropped; subtypes throw here.
-        if ((object)obj.GetType() != typeof(BoneGraphNodeModel))
+        if (obj.GetType() != typeof(BoneGraphNodeModel))
         {
             ThrowUnexpectedSubtype(typeof(BoneGraphNodeModel), obj.GetType());
         }
         // Zero ids are not written at all, following protobuf default omission. A reader must
         // treat a missing field 1, 2 or 3 as zero.
-        byte val = obj.PlayerId;
-        if (val != (byte)0)
+        byte playerId = obj.PlayerId;
+        if (playerId != 0)
         {
             ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
-            ProtoWriter.WriteByte(val, dest);
+            ProtoWriter.WriteByte(playerId, dest);
         }
-        byte val2 = obj.BoneId;
-        if (val2 != (byte)0)
+        byte boneId = obj.BoneId;
+        if (boneId != 0)
         {
             ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
-            ProtoWriter.WriteByte(val2, dest);
+            ProtoWriter.WriteByte(boneId, dest);
         }
         // The value is signed, so a negative parent id is written and read back as negative, not
         // as a large byte.
-        sbyte val3 = obj.ParentBoneId;
-        if (val3 != (sbyte)0)
+        sbyte parentBoneId = obj.ParentBoneId;
+        if (parentBoneId != 0)
         {
             ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
-            ProtoWriter.WriteSByte(val3, dest);
+            ProtoWriter.WriteSByte(parentBoneId, dest);
         }
-        BonePosition val4 = obj.Position;
+        BonePosition position = obj.Position;
         // North is wire value 0 and is omitted like the zero ids. Read never assigns Position
         // when field 4 is absent, so the object keeps whatever Position it already holds.
-        if (val4 != BonePosition.North)
+        if (position != BonePosition.North)
         {
             ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
             // These wire numbers are fixed by this mapping, not by the enum's numeric values.
             // Changing a pairing here or in Read breaks stored data, for example 8 meaning None.
-            switch (val4)
+            switch (position)
             {
                 case BonePosition.North:
                     {
@@ -118,7 +118,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
                     {
                         // An enum value outside the ten listed names throws instead of writing an
                         // unknown number.
-                        ProtoWriter.ThrowEnumException(dest, val4);
+                        ProtoWriter.ThrowEnumException(dest, position);
                         break;
                     }
             }
@@ -135,7 +135,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
             {
                 case 1:
                     {
-                        if ((object)obj == null)
+                        if (obj == null)
                         {
                             obj = new BoneGraphNodeModel();
                         }
@@ -144,7 +144,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
                     }
                 case 2:
                     {
-                        if ((object)obj == null)
+                        if (obj == null)
                         {
                             obj = new BoneGraphNodeModel();
                         }
@@ -153,7 +153,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
                     }
                 case 3:
                     {
-                        if ((object)obj == null)
+                        if (obj == null)
                         {
                             obj = new BoneGraphNodeModel();
                         }
@@ -162,80 +162,79 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
                     }
                 case 4:
                     {
-                        if ((object)obj == null)
+                        if (obj == null)
                         {
                             obj = new BoneGraphNodeModel();
                         }
-                        BoneGraphNodeModel obj2 = obj;
-                        int num2 = source.ReadInt32();
-                        BonePosition val = default(BonePosition);
+                        int positionNumber = source.ReadInt32();
+                        BonePosition position = default(BonePosition);
                         // This must stay the exact inverse of the mapping in Write.
-                        switch (num2)
+                        switch (positionNumber)
                         {
                             case 0:
                                 {
-                                    val = BonePosition.North;
+                                    position = BonePosition.North;
                                     break;
                                 }
                             case 1:
                                 {
-                                    val = BonePosition.South;
+                                    position = BonePosition.South;
                                     break;
                                 }
                             case 2:
                                 {
-                                    val = BonePosition.East;
+                                    position = BonePosition.East;
                                     break;
                                 }
                             case 3:
                                 {
-                                    val = BonePosition.West;
+                                    position = BonePosition.West;
                                     break;
                                 }
                             case 4:
                                 {
-                                    val = BonePosition.EE;
+                                    position = BonePosition.EE;
                                     break;
                                 }
                             case 5:
                                 {
-                                    val = BonePosition.EW;
+                                    position = BonePosition.EW;
                                     break;
                                 }
                             case 6:
                                 {
-                                    val = BonePosition.WE;
+                                    position = BonePosition.WE;
                                     break;
                                 }
                             case 7:
                                 {
-                                    val = BonePosition.WW;
+                                    position = BonePosition.WW;
                                     break;
                                 }
                             case 8:
                                 {
-                                    val = BonePosition.None;
+                                    position = BonePosition.None;
                                     break;
                                 }
                             case 9:
                                 {
-                                    val = BonePosition.Any;
+                                    position = BonePosition.Any;
                                     break;
                                 }
                             default:
                                 {
                                     // Wire values outside 0 to 9 throw, so unknown body positions
                                     // are rejected instead of being stored.
-                                    source.ThrowEnumException(typeof(BonePosition), num2);
+                                    source.ThrowEnumException(typeof(BonePosition), positionNumber);
                                     break;
                                 }
                         }
-                        obj2.Position = val;
+                        obj.Position = position;
                         break;
                     }
                 default:
                     {
-                        if ((object)obj == null)
+                        if (obj == null)
                         {
                             obj = new BoneGraphNodeModel();
                         }
@@ -247,7 +246,7 @@ public sealed class BoneGraphNodeModelSerializer : TypeModel
             }
         }
         // Empty input still yields a new object with no fields set, never null.
-        if ((object)obj == null)
+        if (obj == null)
         {
             obj = new BoneGraphNodeModel();
         }

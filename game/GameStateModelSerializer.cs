@@ -150,16 +150,16 @@ public sealed class GameStateModelSerializer : TypeModel
             ProtoBuf.ProtoWriter.WriteFieldHeader(4, ProtoBuf.WireType.Variant, dest);
             switch (tmp4)
             {
-                case BonePosition.North: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case BonePosition.South: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case BonePosition.East: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
-                case BonePosition.West: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
-                case BonePosition.EE: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
-                case BonePosition.EW: ProtoBuf.ProtoWriter.WriteInt32((int)5, dest); break;
-                case BonePosition.WE: ProtoBuf.ProtoWriter.WriteInt32((int)6, dest); break;
-                case BonePosition.WW: ProtoBuf.ProtoWriter.WriteInt32((int)7, dest); break;
-                case BonePosition.None: ProtoBuf.ProtoWriter.WriteInt32((int)8, dest); break;
-                case BonePosition.Any: ProtoBuf.ProtoWriter.WriteInt32((int)9, dest); break;
+                case BonePosition.North: ProtoBuf.ProtoWriter.WriteInt32(0, dest); break;
+                case BonePosition.South: ProtoBuf.ProtoWriter.WriteInt32(1, dest); break;
+                case BonePosition.East: ProtoBuf.ProtoWriter.WriteInt32(2, dest); break;
+                case BonePosition.West: ProtoBuf.ProtoWriter.WriteInt32(3, dest); break;
+                case BonePosition.EE: ProtoBuf.ProtoWriter.WriteInt32(4, dest); break;
+                case BonePosition.EW: ProtoBuf.ProtoWriter.WriteInt32(5, dest); break;
+                case BonePosition.WE: ProtoBuf.ProtoWriter.WriteInt32(6, dest); break;
+                case BonePosition.WW: ProtoBuf.ProtoWriter.WriteInt32(7, dest); break;
+                case BonePosition.None: ProtoBuf.ProtoWriter.WriteInt32(8, dest); break;
+                case BonePosition.Any: ProtoBuf.ProtoWriter.WriteInt32(9, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp4); break;
             }
         }
@@ -278,19 +278,19 @@ public sealed class GameStateModelSerializer : TypeModel
             ProtoBuf.ProtoWriter.WriteFieldHeader(7, ProtoBuf.WireType.Variant, dest);
             switch (tmp7)
             {
-                case GameState.EmptyReady: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case GameState.OneReady: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case GameState.TwoReady: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
-                case GameState.ThreeReady: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
-                case GameState.AllReady: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
-                case GameState.WaitingForStart: ProtoBuf.ProtoWriter.WriteInt32((int)5, dest); break;
-                case GameState.GameInProgress_WaitingForOpening: ProtoBuf.ProtoWriter.WriteInt32((int)6, dest); break;
-                case GameState.GameInProgress_OpeningMade_WaitingForNextPlay: ProtoBuf.ProtoWriter.WriteInt32((int)7, dest); break;
-                case GameState.GameInProgress_NextPlayMade: ProtoBuf.ProtoWriter.WriteInt32((int)8, dest); break;
-                case GameState.GameInProgress_WaitingForPass: ProtoBuf.ProtoWriter.WriteInt32((int)9, dest); break;
-                case GameState.WaitingForRoundStart: ProtoBuf.ProtoWriter.WriteInt32((int)10, dest); break;
-                case GameState.GameOver: ProtoBuf.ProtoWriter.WriteInt32((int)11, dest); break;
-                case GameState.RoundOver: ProtoBuf.ProtoWriter.WriteInt32((int)12, dest); break;
+                case GameState.EmptyReady: ProtoBuf.ProtoWriter.WriteInt32(0, dest); break;
+                case GameState.OneReady: ProtoBuf.ProtoWriter.WriteInt32(1, dest); break;
+                case GameState.TwoReady: ProtoBuf.ProtoWriter.WriteInt32(2, dest); break;
+                case GameState.ThreeReady: ProtoBuf.ProtoWriter.WriteInt32(3, dest); break;
+                case GameState.AllReady: ProtoBuf.ProtoWriter.WriteInt32(4, dest); break;
+                case GameState.WaitingForStart: ProtoBuf.ProtoWriter.WriteInt32(5, dest); break;
+                case GameState.GameInProgress_WaitingForOpening: ProtoBuf.ProtoWriter.WriteInt32(6, dest); break;
+                case GameState.GameInProgress_OpeningMade_WaitingForNextPlay: ProtoBuf.ProtoWriter.WriteInt32(7, dest); break;
+                case GameState.GameInProgress_NextPlayMade: ProtoBuf.ProtoWriter.WriteInt32(8, dest); break;
+                case GameState.GameInProgress_WaitingForPass: ProtoBuf.ProtoWriter.WriteInt32(9, dest); break;
+                case GameState.WaitingForRoundStart: ProtoBuf.ProtoWriter.WriteInt32(10, dest); break;
+                case GameState.GameOver: ProtoBuf.ProtoWriter.WriteInt32(11, dest); break;
+                case GameState.RoundOver: ProtoBuf.ProtoWriter.WriteInt32(12, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp7); break;
             }
         }
@@ -300,9 +300,9 @@ public sealed class GameStateModelSerializer : TypeModel
             ProtoBuf.ProtoWriter.WriteFieldHeader(8, ProtoBuf.WireType.Variant, dest);
             switch (tmp8)
             {
-                case ClientType.Untested: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case ClientType.Modern: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case ClientType.Legacy: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
+                case ClientType.Untested: ProtoBuf.ProtoWriter.WriteInt32(0, dest); break;
+                case ClientType.Modern: ProtoBuf.ProtoWriter.WriteInt32(1, dest); break;
+                case ClientType.Legacy: ProtoBuf.ProtoWriter.WriteInt32(2, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp8); break;
             }
         }
@@ -312,11 +312,11 @@ public sealed class GameStateModelSerializer : TypeModel
             ProtoBuf.ProtoWriter.WriteFieldHeader(9, ProtoBuf.WireType.Variant, dest);
             switch (tmp9)
             {
-                case GameType.BrutalDoubles: ProtoBuf.ProtoWriter.WriteInt32((int)0, dest); break;
-                case GameType.BlindBrutal: ProtoBuf.ProtoWriter.WriteInt32((int)1, dest); break;
-                case GameType.Brutal: ProtoBuf.ProtoWriter.WriteInt32((int)2, dest); break;
-                case GameType.Domino: ProtoBuf.ProtoWriter.WriteInt32((int)3, dest); break;
-                case GameType.Random: ProtoBuf.ProtoWriter.WriteInt32((int)4, dest); break;
+                case GameType.BrutalDoubles: ProtoBuf.ProtoWriter.WriteInt32(0, dest); break;
+                case GameType.BlindBrutal: ProtoBuf.ProtoWriter.WriteInt32(1, dest); break;
+                case GameType.Brutal: ProtoBuf.ProtoWriter.WriteInt32(2, dest); break;
+                case GameType.Domino: ProtoBuf.ProtoWriter.WriteInt32(3, dest); break;
+                case GameType.Random: ProtoBuf.ProtoWriter.WriteInt32(4, dest); break;
                 default: ProtoBuf.ProtoWriter.ThrowEnumException(dest, tmp9); break;
             }
         }
@@ -846,17 +846,17 @@ public sealed class GameStateModelSerializer : TypeModel
         {
             case 0: return Read((PlayerStateModel)value, source);
             case 1: return Read((BoneGraphNodeModel)value, source);
-            case 2: return _2(value, source);
-            case 3: return _3(value, source);
-            case 4: return _4(value, source);
-            case 5: return _5(value, source);
+            case 2: return ReadBonePosition(value, source);
+            case 3: return ReadGameState(value, source);
+            case 4: return ReadClientType(value, source);
+            case 5: return ReadGameType(value, source);
             case 6: return Read((GameStateModel)value, source);
-            case 7: return _7(value, source);
-            case 8: return _8(value, source);
-            case 9: return _9(value, source);
-            case 10: return _10(value, source);
-            case 11: return _11(value, source);
-            case 12: return _12(value, source);
+            case 7: return ReadRoundScoresSurrogate(value, source);
+            case 8: return ReadRoundScoresPair(value, source);
+            case 9: return ReadPlayerStateSurrogate(value, source);
+            case 10: return ReadPlayerStatePair(value, source);
+            case 11: return ReadScoreSurrogate(value, source);
+            case 12: return ReadScorePair(value, source);
 
             // An unlisted key returns null, which callers see the same way as an absent value.
             default: return null;
@@ -867,24 +867,24 @@ public sealed class GameStateModelSerializer : TypeModel
     /// Deserialize passes null when there is no existing value, and null cannot be unboxed into a
     /// value type. These helpers substitute default(T) in that case.
     /// </summary>
-    internal static object _2(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(BonePosition), source) : (object)Read((BonePosition)value, source); }
+    internal static object ReadBonePosition(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(BonePosition), source) : Read((BonePosition)value, source); }
 
-    internal static object _3(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(GameState), source) : (object)Read((GameState)value, source); }
+    internal static object ReadGameState(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(GameState), source) : Read((GameState)value, source); }
 
-    internal static object _4(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(ClientType), source) : (object)Read((ClientType)value, source); }
+    internal static object ReadClientType(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(ClientType), source) : Read((ClientType)value, source); }
 
-    internal static object _5(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(GameType), source) : (object)Read((GameType)value, source); }
+    internal static object ReadGameType(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(GameType), source) : Read((GameType)value, source); }
 
-    internal static object _7(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(ProtoBuf.KeyValuePairSurrogate<byte, Dictionary<byte, int>>), source) : (object)Read((ProtoBuf.KeyValuePairSurrogate<byte, Dictionary<byte, int>>)value, source); }
+    internal static object ReadRoundScoresSurrogate(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(ProtoBuf.KeyValuePairSurrogate<byte, Dictionary<byte, int>>), source) : Read((ProtoBuf.KeyValuePairSurrogate<byte, Dictionary<byte, int>>)value, source); }
 
-    internal static object _8(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(KeyValuePair<byte, Dictionary<byte, int>>), source) : (object)Read((KeyValuePair<byte, Dictionary<byte, int>>)value, source); }
+    internal static object ReadRoundScoresPair(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(KeyValuePair<byte, Dictionary<byte, int>>), source) : Read((KeyValuePair<byte, Dictionary<byte, int>>)value, source); }
 
-    internal static object _9(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(ProtoBuf.KeyValuePairSurrogate<byte, PlayerStateModel>), source) : (object)Read((ProtoBuf.KeyValuePairSurrogate<byte, PlayerStateModel>)value, source); }
+    internal static object ReadPlayerStateSurrogate(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(ProtoBuf.KeyValuePairSurrogate<byte, PlayerStateModel>), source) : Read((ProtoBuf.KeyValuePairSurrogate<byte, PlayerStateModel>)value, source); }
 
-    internal static object _10(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(KeyValuePair<byte, PlayerStateModel>), source) : (object)Read((KeyValuePair<byte, PlayerStateModel>)value, source); }
+    internal static object ReadPlayerStatePair(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(KeyValuePair<byte, PlayerStateModel>), source) : Read((KeyValuePair<byte, PlayerStateModel>)value, source); }
 
-    internal static object _11(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(ProtoBuf.KeyValuePairSurrogate<byte, int>), source) : (object)Read((ProtoBuf.KeyValuePairSurrogate<byte, int>)value, source); }
+    internal static object ReadScoreSurrogate(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(ProtoBuf.KeyValuePairSurrogate<byte, int>), source) : Read((ProtoBuf.KeyValuePairSurrogate<byte, int>)value, source); }
 
-    internal static object _12(object value, ProtoBuf.ProtoReader source) { return value == null ? (object)Read(default(KeyValuePair<byte, int>), source) : (object)Read((KeyValuePair<byte, int>)value, source); }
+    internal static object ReadScorePair(object value, ProtoBuf.ProtoReader source) { return value == null ? Read(default(KeyValuePair<byte, int>), source) : Read((KeyValuePair<byte, int>)value, source); }
     private readonly Type[] knownTypes;
 }

@@ -118,31 +118,31 @@ public sealed class PrefsModelSerializer : TypeModel
     }
     // WriteByte emits a varint, so values from 128 to 255 take two bytes on the wire.
     Byte val4 = a.NumPlayers;
-    if(val4 != (Byte)0)
+    if(val4 != 0)
     {
       ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
       ProtoWriter.WriteByte(val4, b);
     }
     Boolean val5 = a.SoundFx;
-    if(val5 != (Boolean)false)
+    if(val5 != false)
     {
       ProtoWriter.WriteFieldHeader(6, WireType.Variant, b);
       ProtoWriter.WriteBoolean(val5, b);
     }
     Boolean val6 = a.Music;
-    if(val6 != (Boolean)false)
+    if(val6 != false)
     {
       ProtoWriter.WriteFieldHeader(7, WireType.Variant, b);
       ProtoWriter.WriteBoolean(val6, b);
     }
     Byte val7 = a.SetSize;
-    if(val7 != (Byte)0)
+    if(val7 != 0)
     {
       ProtoWriter.WriteFieldHeader(8, WireType.Variant, b);
       ProtoWriter.WriteByte(val7, b);
     }
     Byte val8 = a.DoubleBlankPoints;
-    if(val8 != (Byte)0)
+    if(val8 != 0)
     {
       ProtoWriter.WriteFieldHeader(9, WireType.Variant, b);
       ProtoWriter.WriteByte(val8, b);
@@ -169,31 +169,31 @@ public sealed class PrefsModelSerializer : TypeModel
     // WriteInt32 with a varint wire type encodes a negative count as ten bytes, while small
     // positive counts take one or two bytes.
     Int32 val12 = a.HardAIGamesWon;
-    if(val12 != (Int32)0)
+    if(val12 != 0)
     {
       ProtoWriter.WriteFieldHeader(13, WireType.Variant, b);
       ProtoWriter.WriteInt32(val12, b);
     }
     Boolean val13 = a.HideMessages;
-    if(val13 != (Boolean)false)
+    if(val13 != false)
     {
       ProtoWriter.WriteFieldHeader(14, WireType.Variant, b);
       ProtoWriter.WriteBoolean(val13, b);
     }
     Boolean val14 = a.TutorialCompleted;
-    if(val14 != (Boolean)false)
+    if(val14 != false)
     {
       ProtoWriter.WriteFieldHeader(15, WireType.Variant, b);
       ProtoWriter.WriteBoolean(val14, b);
     }
     Int32 val15 = a.GamesFinished;
-    if(val15 != (Int32)0)
+    if(val15 != 0)
     {
       ProtoWriter.WriteFieldHeader(16, WireType.Variant, b);
       ProtoWriter.WriteInt32(val15, b);
     }
     Boolean val16 = a.UpgradedFrom1x;
-    if(val16 != (Boolean)false)
+    if(val16 != false)
     {
       ProtoWriter.WriteFieldHeader(17, WireType.Variant, b);
       ProtoWriter.WriteBoolean(val16, b);
@@ -348,44 +348,44 @@ public sealed class PrefsModelSerializer : TypeModel
     return a;
   }
 
-  protected override int GetKeyImpl(Type a)
+  protected override int GetKeyImpl(Type type)
   {
     // The array index is the key that Serialize and Deserialize switch on. Reordering knownTypes
     // requires the same change to both switches. A type not in the list yields -1.
-    return Array.IndexOf(knownTypes, a);
+    return Array.IndexOf(knownTypes, type);
   }
 
-  protected override void Serialize(int a, object b, ProtoWriter c)
+  protected override void Serialize(int key, object value, ProtoWriter dest)
   {
-    switch(a)
+    switch(key)
     {
       case 0:
-        Write((AIDifficulty)b, c);
+        Write((AIDifficulty)value, dest);
         break;
       case 1:
-        Write((GameType)b, c);
+        Write((GameType)value, dest);
         break;
       case 2:
-        Write((ClientType)b, c);
+        Write((ClientType)value, dest);
         break;
       case 3:
-        Write((GroundMaterial)b, c);
+        Write((GroundMaterial)value, dest);
         break;
       case 4:
-        Write((PrefsModel)b, c);
+        Write((PrefsModel)value, dest);
         break;
     }
   }
 
-  protected override object Deserialize(int a, object b, ProtoReader c)
+  protected override object Deserialize(int key, object value, ProtoReader source)
   {
-    switch(a)
+    switch(key)
     {
-      case 0: return _0(b, c);
-      case 1: return _1(b, c);
-      case 2: return _2(b, c);
-      case 3: return _3(b, c);
-      case 4: return Read((PrefsModel)b, c);
+      case 0: return ReadAIDifficulty(value, source);
+      case 1: return ReadGameType(value, source);
+      case 2: return ReadClientType(value, source);
+      case 3: return ReadGroundMaterial(value, source);
+      case 4: return Read((PrefsModel)value, source);
     }
     // Keys with no case, such as -1, produce null.
     return null;
@@ -394,8 +394,8 @@ public sealed class PrefsModelSerializer : TypeModel
   /// <summary>
   /// A null argument is replaced by the enum's default value before reading.
   /// </summary>
-  internal static object _0(object a, ProtoReader b) { return a == null ? Read(default(AIDifficulty), b) : Read((AIDifficulty)a, b); }
-  internal static object _1(object a, ProtoReader b) { return a == null ? Read(default(GameType), b) : Read((GameType)a, b); }
-  internal static object _2(object a, ProtoReader b) { return a == null ? Read(default(ClientType), b) : Read((ClientType)a, b); }
-  internal static object _3(object a, ProtoReader b) { return a == null ? Read(default(GroundMaterial), b) : Read((GroundMaterial)a, b); }
+  internal static object ReadAIDifficulty(object value, ProtoReader source) { return value == null ? Read(default(AIDifficulty), source) : Read((AIDifficulty)value, source); }
+  internal static object ReadGameType(object value, ProtoReader source) { return value == null ? Read(default(GameType), source) : Read((GameType)value, source); }
+  internal static object ReadClientType(object value, ProtoReader source) { return value == null ? Read(default(ClientType), source) : Read((ClientType)value, source); }
+  internal static object ReadGroundMaterial(object value, ProtoReader source) { return value == null ? Read(default(GroundMaterial), source) : Read((GroundMaterial)value, source); }
 }

@@ -3,7 +3,7 @@ using ProtoBuf;
 /// <summary>
 /// Only the exact SimpleDictModel type is accepted; any subtype throws instead of being written.
 /// </summary>
-public sealed class SimpleDictModelSerializer : global::ProtoBuf.Meta.TypeModel{private readonly global::System.Type[]knownTypes;public SimpleDictModelSerializer(){knownTypes=new global::System.Type[]{typeof(global::SimpleDictModel),typeof(global::ProtoBuf.KeyValuePairSurrogate<string,string>),typeof(global::System.Collections.Generic.KeyValuePair<string,string>)};}private static void Write(global::SimpleDictModel obj,global::ProtoBuf.ProtoWriter dest){global::System.Type type = obj.GetType();bool dynScope = type != typeof(global::SimpleDictModel);if (dynScope){ThrowUnexpectedSubtype(typeof(global::SimpleDictModel),type);}
+public sealed class SimpleDictModelSerializer : global::ProtoBuf.Meta.TypeModel{private readonly global::System.Type[]knownTypes;public SimpleDictModelSerializer(){knownTypes=new global::System.Type[]{typeof(global::SimpleDictModel),typeof(global::ProtoBuf.KeyValuePairSurrogate<string,string>),typeof(global::System.Collections.Generic.KeyValuePair<string,string>)};}private static void Write(global::SimpleDictModel obj,global::ProtoBuf.ProtoWriter dest){global::System.Type type = obj.GetType();if (type != typeof(global::SimpleDictModel)){ThrowUnexpectedSubtype(typeof(global::SimpleDictModel),type);}
 // Each entry is written as a repeated, length-prefixed field 1. A null Dict writes no field at
 // all.
 global::System.Collections.Generic.Dictionary<string,string>dict=obj.Dict;if(dict!=null){foreach(global::System.Collections.Generic.KeyValuePair<string,string>pair in dict){ProtoWriter.WriteFieldHeader(1,global::ProtoBuf.WireType.String,dest);global::ProtoBuf.SubItemToken subToken=ProtoWriter.StartSubItem(null,dest);Write(pair,dest);ProtoWriter.EndSubItem(subToken,dest);}}}
@@ -13,7 +13,7 @@ global::System.Collections.Generic.Dictionary<string,string>dict=obj.Dict;if(dic
 private static global::SimpleDictModel Read(global::SimpleDictModel instance,global::ProtoBuf.ProtoReader source){int num;while((num=source.ReadFieldHeader())>0)switch(num){case 1:{if(instance==null)instance=new global::SimpleDictModel();
 // Entries are added to the existing Dict if there is one. Consecutive field-1 items are read in
 // one loop, and a duplicate key makes the dictionary Add throw.
-global::System.Collections.Generic.Dictionary<string,string>tmp=instance.Dict;if(tmp==null)tmp=new global::System.Collections.Generic.Dictionary<string,string>();int fieldNumber=source.FieldNumber;do{global::System.Collections.Generic.Dictionary<string,string>__value=tmp;global::System.Collections.Generic.KeyValuePair<string,string>tmp2;tmp2=default(global::System.Collections.Generic.KeyValuePair<string,string>);global::System.Collections.Generic.KeyValuePair<string,string>__value2=tmp2;global::ProtoBuf.SubItemToken subToken=ProtoReader.StartSubItem(source);global::System.Collections.Generic.KeyValuePair<string,string>item=Read(__value2,source);ProtoReader.EndSubItem(subToken,source);((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string,string>>)__value).Add(item);}while(source.TryReadFieldHeader(fieldNumber));instance.Dict=tmp;}break;default:if(instance==null)instance=new global::SimpleDictModel();source.SkipField();break;}return instance??new global::SimpleDictModel();}
+global::System.Collections.Generic.Dictionary<string,string>dict=instance.Dict;if(dict==null)dict=new global::System.Collections.Generic.Dictionary<string,string>();int fieldNumber=source.FieldNumber;do{global::ProtoBuf.SubItemToken subToken=ProtoReader.StartSubItem(source);global::System.Collections.Generic.KeyValuePair<string,string>item=Read(default(global::System.Collections.Generic.KeyValuePair<string,string>),source);ProtoReader.EndSubItem(subToken,source);((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string,string>>)dict).Add(item);}while(source.TryReadFieldHeader(fieldNumber));instance.Dict=dict;}break;default:if(instance==null)instance=new global::SimpleDictModel();source.SkipField();break;}return instance??new global::SimpleDictModel();}
 private static void Write(global::ProtoBuf.KeyValuePairSurrogate<string,string>obj,global::ProtoBuf.ProtoWriter dest){
 // A null key or value is left out, so reading it back leaves that member at its default.
 if(obj.Key!=null){ProtoWriter.WriteFieldHeader(1,global::ProtoBuf.WireType.String,dest);ProtoWriter.WriteString(obj.Key,dest);}
@@ -28,18 +28,18 @@ return instance;}
 /// The pair is converted to the surrogate so both types share one wire layout: key in field 1,
 /// value in field 2.
 /// </summary>
-private static void Write(global::System.Collections.Generic.KeyValuePair<string,string>obj,global::ProtoBuf.ProtoWriter dest){global::ProtoBuf.KeyValuePairSurrogate<string,string>tmp=(global::ProtoBuf.KeyValuePairSurrogate<string,string>)obj;
-if(tmp.Key!=null){ProtoWriter.WriteFieldHeader(1,global::ProtoBuf.WireType.String,dest);ProtoWriter.WriteString(tmp.Key,dest);}
-if(tmp.Value!=null){ProtoWriter.WriteFieldHeader(2,global::ProtoBuf.WireType.String,dest);ProtoWriter.WriteString(tmp.Value,dest);}}
+private static void Write(global::System.Collections.Generic.KeyValuePair<string,string>obj,global::ProtoBuf.ProtoWriter dest){global::ProtoBuf.KeyValuePairSurrogate<string,string>surrogate=obj;
+if(surrogate.Key!=null){ProtoWriter.WriteFieldHeader(1,global::ProtoBuf.WireType.String,dest);ProtoWriter.WriteString(surrogate.Key,dest);}
+if(surrogate.Value!=null){ProtoWriter.WriteFieldHeader(2,global::ProtoBuf.WireType.String,dest);ProtoWriter.WriteString(surrogate.Value,dest);}}
 /// <summary>
 /// The fields are read into a surrogate and then converted back into a new pair.
 /// </summary>
-private static global::System.Collections.Generic.KeyValuePair<string,string>Read(global::System.Collections.Generic.KeyValuePair<string,string>instance,global::ProtoBuf.ProtoReader source){global::ProtoBuf.KeyValuePairSurrogate<string,string>value=(global::ProtoBuf.KeyValuePairSurrogate<string,string>)instance;int num;while((num=source.ReadFieldHeader())>0)switch(num){case 1:{
-value.Key=source.ReadString();
+private static global::System.Collections.Generic.KeyValuePair<string,string>Read(global::System.Collections.Generic.KeyValuePair<string,string>instance,global::ProtoBuf.ProtoReader source){global::ProtoBuf.KeyValuePairSurrogate<string,string>surrogate=instance;int num;while((num=source.ReadFieldHeader())>0)switch(num){case 1:{
+surrogate.Key=source.ReadString();
 break;}case 2:{
-value.Value=source.ReadString();
+surrogate.Value=source.ReadString();
 break;}default:source.SkipField();break;}
-instance=(global::System.Collections.Generic.KeyValuePair<string,string>)value;return instance;}
+instance=surrogate;return instance;}
 /// <summary>
 /// The index in knownTypes is the key that Serialize and Deserialize switch on, so the array order
 /// must match cases 0, 1 and 2. A type not in the array gives -1.
