@@ -206,18 +206,18 @@ public class Bone : MonoBehaviour {
 			enabled = false; return;
 		}
 		
-		Vector3 fromDevicePlayerTowardOtherBone = Vector3.zero;
+		Vector3 awayFromChickieRoot = Vector3.zero;
 		if (HitBone.IsDouble() && HitBone.CachedParentBone != null) {
 			// If it's a double, step back and calculate relationship to the that bine's playdir source
-			fromDevicePlayerTowardOtherBone = CachedRigidBody.position - HitBone.CachedParentBone.FirstChickieParent().CachedRigidBody.position;
+			awayFromChickieRoot = CachedRigidBody.position - HitBone.CachedParentBone.FirstChickieParent().CachedRigidBody.position;
 		} else {
 			// Otherwise, include it in the normal hit bone resolution
-			fromDevicePlayerTowardOtherBone = CachedRigidBody.position - HitBone.FirstChickieParent().CachedRigidBody.position;
+			awayFromChickieRoot = CachedRigidBody.position - HitBone.FirstChickieParent().CachedRigidBody.position;
 		}
 		
 		// The push grows with distance from the hit bone's chickie root and with frame time, so
 		// bones farther away are pushed harder.
-		CachedRigidBody.AddForce(100 * Time.deltaTime * fromDevicePlayerTowardOtherBone, ForceMode.Acceleration);
+		CachedRigidBody.AddForce(100 * Time.deltaTime * awayFromChickieRoot, ForceMode.Acceleration);
 	}
 
 	void OnCollisionStay(Collision collisionInfo) {
@@ -545,8 +545,7 @@ public class Bone : MonoBehaviour {
 	public bool IsChickieOutsideToe() {
 		// This assumes the bone has a parent and throws on an unconnected bone.
 		if (CachedParentBone.IsDouble()) {
-			BonePosition BonePositionOfChild = CachedParentBone.PositionOfBone(this);
-			switch (BonePositionOfChild) {
+			switch (CachedParentBone.PositionOfBone(this)) {
 				case BonePosition.EE: case BonePosition.WE: case BonePosition.EW: case BonePosition.WW:
 					return true;
 			}
@@ -658,21 +657,18 @@ public class Bone : MonoBehaviour {
 	public void SetupSlotsForOpeningMove() {
 		// Only set sizes 6 and 9 get opening slots: four N/S/E/W slots for 6, and six E/W and toe
 		// slots for 9. Any other size adds none.
-		var set = BoneManager.instance.SetSize;
-		switch  (set) {
+		switch  (BoneManager.instance.SetSize) {
 			case 6:
 				foreach (BonePosition openingPos in positionsNSEW) {
 					if (!Pos2Bone.ContainsKey(openingPos)) {
-						BoneSlot opening = ResolveOrCreateSlot(openingPos);
-						opening.SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
+						ResolveOrCreateSlot(openingPos).SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
 					}
 				}
 				break;
 			case 9:
 				foreach (BonePosition openingPos in positionsChickie) {
 					if (!Pos2Bone.ContainsKey(openingPos)) {
-						BoneSlot opening = ResolveOrCreateSlot(openingPos);
-						opening.SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
+						ResolveOrCreateSlot(openingPos).SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
 					}
 				}
 				break;
@@ -688,16 +684,14 @@ public class Bone : MonoBehaviour {
 		if (Pos2Bone.TryGetValue(BonePosition.West, out parentBone) && parentBone == CachedParentBone) {
 			foreach (BonePosition chickiePos in positionsChickieE) {
 				if (!Pos2Bone.ContainsKey(chickiePos)) {
-					BoneSlot chickie = ResolveOrCreateSlot(chickiePos);
-					chickie.SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
+					ResolveOrCreateSlot(chickiePos).SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
 				}
 			}
 		// If we are the West chickie, open up the West..East, West and West..West slots
 		} else if (Pos2Bone.TryGetValue(BonePosition.East, out parentBone) && parentBone == CachedParentBone) {
 			foreach (BonePosition chickiePos in positionsChickieW) {
 				if (!Pos2Bone.ContainsKey(chickiePos)) {
-					BoneSlot chickie = ResolveOrCreateSlot(chickiePos);
-					chickie.SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
+					ResolveOrCreateSlot(chickiePos).SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
 				}
 			}
 		}
@@ -705,10 +699,9 @@ public class Bone : MonoBehaviour {
 
 	// Add leaf slots for last round options on a bone
 	public void SetupSlotsForLeafNode() {
-		foreach (BonePosition openingPos in positionsNS) {
-			if (!Pos2Bone.ContainsKey(openingPos)) {
-				var leaf = ResolveOrCreateSlot(openingPos);
-				leaf.SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
+		foreach (BonePosition leafPos in positionsNS) {
+			if (!Pos2Bone.ContainsKey(leafPos)) {
+				ResolveOrCreateSlot(leafPos).SetHiliteMode(BoneSlotHiliteMode.PlayHilite);
 			}
 		}
 	}
@@ -760,8 +753,7 @@ public class Bone : MonoBehaviour {
 	// Make sure we've connected enough opening bones
 	public bool IsOpeningCompleted() {
 		int connections = 0;
-		var set = BoneManager.instance.SetSize;
-		switch (set) {
+		switch (BoneManager.instance.SetSize) {
 			case 6:
 				foreach (BonePosition openingPos in positionsNSEW) {
 					if (Pos2Bone.ContainsKey(openingPos)) { connections += 1; }

@@ -260,9 +260,9 @@ public class BoneGraph : MonoBehaviour {
 	
 	public List<Bone> DirectChildrenOfBone(Bone parentBone) {
 		List<Bone> children = new List<Bone>(6);
-		foreach (Bone byard in Bones) {
-			if ( byard.CachedParentBone == parentBone ) {
-				children.Add(byard);
+		foreach (Bone bone in Bones) {
+			if ( bone.CachedParentBone == parentBone ) {
+				children.Add(bone);
 			}
 		}
 		return children;
@@ -295,8 +295,8 @@ public class BoneGraph : MonoBehaviour {
 		
 	public byte CountBonesMatchingRank(byte rank) {
 		byte qty = 0;
-		foreach (Bone byard in Bones) {
-			if ( byard.RankMatches(rank) ) {
+		foreach (Bone bone in Bones) {
+			if ( bone.RankMatches(rank) ) {
 				qty++;
 			}
 		}
@@ -304,13 +304,13 @@ public class BoneGraph : MonoBehaviour {
 	}
 	
 	public HashSet<Bone> BonesMatchingRank(byte rank) {
-		HashSet<Bone> lookups = new HashSet<Bone>();
-		foreach (Bone byard in Bones) {
-			if ( byard.RankMatches(rank) ) {
-				lookups.Add(byard);
+		HashSet<Bone> matchingBones = new HashSet<Bone>();
+		foreach (Bone bone in Bones) {
+			if ( bone.RankMatches(rank) ) {
+				matchingBones.Add(bone);
 			}
 		}
-		return lookups;
+		return matchingBones;
 	}
 			
 	//parentBone and position used for flipping things at the proper angle wrt graph orienattion (chickie counter clockwise spin)
@@ -335,7 +335,7 @@ public class BoneGraph : MonoBehaviour {
 		
 		// Layer 9 is the layer this controller uses to take bones out of pick detection;
 		// BoneSlotSelection sets the same layer on the picked bone.
-		playBone.CachedGameObject.layer = 9; //if we play a bone, we want to turn off detection for this bone
+		playBone.CachedGameObject.layer = Constants.bonegraphBonesLayer; //if we play a bone, we want to turn off detection for this bone
 	}
 	
 	public bool UndoBone(Bone bone) {
@@ -408,7 +408,7 @@ public class BoneGraph : MonoBehaviour {
 		Bone bone = BoneManager.instance.BoneWithId(playNode.BoneId);		
 		// A ParentBoneId of -1 marks the round opening move, which has no parent bone.
 		Bone parentBone = (playNode.ParentBoneId == -1) ? null : BoneManager.instance.BoneWithId((byte)playNode.ParentBoneId);
-		BonePosition position = (BonePosition)playNode.Position;
+		BonePosition position = playNode.Position;
 		BoneSlot slot = null;
 		
 		if (parentBone != null) {
@@ -513,17 +513,17 @@ public class BoneGraph : MonoBehaviour {
 		} else if (RoundOpeningBone() == null ) {  //have not played opening move
 			PlaySetupBoneSlotForOpeningMove();
         } else {
-            foreach (Bone byard in bones) {
-				if (! byard.IsDouble()) {
-					byard.SetupSlotsForLeafNode();
+            foreach (Bone bone in bones) {
+				if (! bone.IsDouble()) {
+					bone.SetupSlotsForLeafNode();
 				}
 			}
 		}
 		
 		// BoneSlots is rebuilt from each bone's own slot list, so it holds only slots a bone owns.
 		// The lone opening slot from PlaySetupBoneSlotForOpeningMove is added directly instead.
-		foreach (Bone byard in Bones) {
-			BoneSlots.AddRange(byard.Slots());
+		foreach (Bone bone in Bones) {
+			BoneSlots.AddRange(bone.Slots());
 		}
 		
 		enabled = true; //this is ON / OFF switch for this controller
@@ -567,8 +567,8 @@ public class BoneGraph : MonoBehaviour {
 		} else if (Bones.Count > 0) { //no open slots
 			camFocusBounds = bones[0].CachedRenderer.bounds;
 			
-			foreach (Bone byard in bones) {
-				camFocusBounds.Encapsulate(byard.CachedRenderer.bounds);
+			foreach (Bone bone in bones) {
+				camFocusBounds.Encapsulate(bone.CachedRenderer.bounds);
 			}
 		}
 		
@@ -606,8 +606,8 @@ public class BoneGraph : MonoBehaviour {
 			camFocusBounds.Encapsulate(boneSlot.CachedRenderer.bounds);
 		}
 
-		foreach (Bone byard in bones) {
-			camFocusBounds.Encapsulate(byard.CachedRenderer.bounds);
+		foreach (Bone bone in bones) {
+			camFocusBounds.Encapsulate(bone.CachedRenderer.bounds);
 		}
 
 		float camCenterOffset = Vector3.Distance(camFocusBounds.min,camFocusBounds.max)/2;
@@ -679,8 +679,8 @@ public class BoneGraph : MonoBehaviour {
 			}
 		}
 
-		foreach (Bone byard in Bones) {
-			if (byard.CachedRenderer.isVisible) {
+		foreach (Bone bone in Bones) {
+			if (bone.CachedRenderer.isVisible) {
 				return true;
 			}
 		}
@@ -760,8 +760,8 @@ public class BoneGraph : MonoBehaviour {
 	private float DistanceFromEdgeOfBoneGraph(Vector3 position) {
 		float minDistance = float.PositiveInfinity;
 		float testDistance;
-		foreach (Bone byard in Bones) {
-			testDistance = Vector3.Distance(byard.CachedTransform.position,position);
+		foreach (Bone bone in Bones) {
+			testDistance = Vector3.Distance(bone.CachedTransform.position,position);
 			if (testDistance < minDistance) {
 				minDistance = testDistance;
 			}
@@ -916,7 +916,7 @@ public class BoneGraph : MonoBehaviour {
 		bone.SetFlippedNS(false);
 		bone.CachedTransform.parent = CachedTransform;
 		bone.CachedTransform.localEulerAngles = new Vector3(0,90,0);
-		bone.CachedGameObject.layer = 9;
+		bone.CachedGameObject.layer = Constants.bonegraphBonesLayer;
 		
 		PickedSlots.Clear();
 
@@ -942,13 +942,13 @@ public class BoneGraph : MonoBehaviour {
 		HashSet<Bone> hiLiteBones = BonesMatchingRank(rank);
 		while (true) {
 			
-			foreach (Bone byard in hiLiteBones) {
-				byard.CachedRenderer.enabled = false;				
+			foreach (Bone bone in hiLiteBones) {
+				bone.CachedRenderer.enabled = false;				
 			}
 			yield return new WaitForSeconds(0.1f);
 			
-			foreach (Bone byard in hiLiteBones) {
-				byard.CachedRenderer.enabled = true;				
+			foreach (Bone bone in hiLiteBones) {
+				bone.CachedRenderer.enabled = true;				
 			}
 			yield return new WaitForSeconds(0.3f);
 		}
@@ -962,12 +962,12 @@ public class BoneGraph : MonoBehaviour {
 	
 	//hands every played bone except the round opener over to physics
 	public void EnablePhysicsLayout() {
-		foreach (Bone byard in Bones) {
-			if (byard.CachedParentBone != null) {
+		foreach (Bone bone in Bones) {
+			if (bone.CachedParentBone != null) {
 				// Only child bones are set loose. The round opener stays kinematic and acts as the
 				// fixed anchor.
-				byard.CachedRigidBody.isKinematic = false;
-				byard.CachedCollider.isTrigger = false;
+				bone.CachedRigidBody.isKinematic = false;
+				bone.CachedCollider.isTrigger = false;
 			}
 		}
 	}
