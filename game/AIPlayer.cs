@@ -820,20 +820,20 @@ public class AIPlayer
 
     void FindRoundEndingDoubles()
     {
-        // The name says "my bones," but this set is the full set minus the graph, so it includes
+        // This set is the full set minus the graph, so it includes
         // both hands and the boneyard.
-        HashSet<Bone> myBonesInYard = new HashSet<Bone>(BoneManager.instance.Bones);
+        HashSet<Bone> bonesOffGraph = new HashSet<Bone>(BoneManager.instance.Bones);
 
         foreach (Bone bone in BoneGraph.instance.Bones)
         {
-            myBonesInYard.Remove(bone);
+            bonesOffGraph.Remove(bone);
         }
 
         // Each rank appears on SetSize+1 bones. For example, in a double-six set each rank appears
         // on 7 bones.
         int totalBonesPerRank = BoneManager.instance.SetSize + 1;
 
-        foreach (Bone evalBone in myBonesInYard)
+        foreach (Bone evalBone in bonesOffGraph)
         {
             if (!evalBone.IsDouble())
             {
@@ -947,13 +947,13 @@ public class AIPlayer
         // hard turn always attempts the simulation when the count fits.
         if (SimHandsPerSecond > 100u)
         {
-            long totalCalculations = (long)SimOpponentHands.Count * CandidateMoves.Count;
-            long estimatedRuntimeMs = Mathf.CeilToInt(totalCalculations / (long)SimHandsPerSecond);
+            long totalCalculations = SimOpponentHands.Count * CandidateMoves.Count;
+            long estimatedRuntimeSecs = Mathf.CeilToInt(totalCalculations / (long)SimHandsPerSecond);
 
-            // The estimate divides by SimHandsPerSecond, so it is in seconds despite its name. It
+            // The estimate divides by SimHandsPerSecond, so it is in seconds. It
             // is compared against the maximum converted to whole seconds. For example, 6000 ms
             // becomes 6.
-            if (estimatedRuntimeMs > maxTurnTimePolitenessMs / 1000)
+            if (estimatedRuntimeSecs > maxTurnTimePolitenessMs / 1000)
             {
                 willEvalSimHands = false;
             }
@@ -1110,7 +1110,7 @@ public class AIPlayer
             }
         }
 
-        if (candidateMove == (CandidateMove)null)
+        if (candidateMove == null)
         {
             return;
         }
@@ -1279,11 +1279,10 @@ public class AIPlayer
 
     void SimEvalMoveVsOppHandDelegate_IsGoodDoubleMove()
     {
-        // Despite the name, this holds a pip total rather than a count.
-        int followupDoublesWithChickieToesCount = SimEvalSelfCanFollowupDoubleWithChickieToesPoints(SimEvalMove.SelfBone);
+        int followupDoublesWithChickieToesPoints = SimEvalSelfCanFollowupDoubleWithChickieToesPoints(SimEvalMove.SelfBone);
         int oppoFollowupDoublesWithChickieToesPoints = SimEvalOppCanFollowupDoubleWithChickieToesPoints(SimEvalMove.SelfBone);
 
-        if (followupDoublesWithChickieToesCount > oppoFollowupDoublesWithChickieToesPoints)
+        if (followupDoublesWithChickieToesPoints > oppoFollowupDoublesWithChickieToesPoints)
         {
             CandidateAPostioriMoveRank[SimEvalMove] += 1;
         }

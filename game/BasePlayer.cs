@@ -126,18 +126,15 @@ public abstract class BasePlayer : MonoBehaviour
 	}
 	
 	public bool IsDrawingState() {
-		bool isDrawingState = HasTurnState(PlayerTurnStates.Drawing) && !HasTurnState(PlayerTurnStates.DoneDrawing);
-		return isDrawingState;
+		return HasTurnState(PlayerTurnStates.Drawing) && !HasTurnState(PlayerTurnStates.DoneDrawing);
 	}
 	
 	public bool IsDealingState() {
-		bool isDealingState = HasTurnState(PlayerTurnStates.Dealing) && !HasTurnState(PlayerTurnStates.DoneDealing);
-		return isDealingState;
+		return HasTurnState(PlayerTurnStates.Dealing) && !HasTurnState(PlayerTurnStates.DoneDealing);
 	}
 	
 	public bool IsPlayingState() {
-		bool isPlayingState = HasTurnState(PlayerTurnStates.Playing) && !HasTurnState(PlayerTurnStates.DonePlaying);
-		return isPlayingState;
+		return HasTurnState(PlayerTurnStates.Playing) && !HasTurnState(PlayerTurnStates.DonePlaying);
 	}
 	
 	/// <summary>

@@ -213,7 +213,7 @@ public class DevicePlayer : BasePlayer
 
 	public override void DrawBone(Bone bone) {
 		base.DrawBone(bone);
-		bone.CachedGameObject.layer = 11;
+		bone.CachedGameObject.layer = Constants.playerBonesLayer;
 		bone.CachedRenderer.enabled = true;
 		LayoutReframeBones();
 	}
@@ -575,7 +575,7 @@ public class DevicePlayer : BasePlayer
 			bone.SetFaceUp(true);
 			bone.CachedTransform.localPosition = new Vector3(x, 0.0f, z);
 			bone.CachedTransform.localRotation = Quaternion.identity;
-			bone.CachedGameObject.layer = 11;
+			bone.CachedGameObject.layer = Constants.playerBonesLayer;
 			bone.CachedRenderer.enabled = true;
 			
 			if(i==0) {
@@ -643,8 +643,7 @@ public class DevicePlayer : BasePlayer
 	}
 
 	public bool IsAllowedToPickSelfBone() {
-		bool isAllowed = !IsDrawingState() && !IsDealingState() && IsPlayingState();
-		return isAllowed;
+		return !IsDrawingState() && !IsDealingState() && IsPlayingState();
 	}
 
 	/// <summary>
