@@ -152,7 +152,7 @@ public class BoneManager : MonoBehaviour
 	public Bone InstantiateBone(byte boneId, byte topRank, byte bottomRank)
 	{
     Bone bone = Instantiate(bonePrefab) as Bone;
-    MeshFilter t = bone.GetComponent<MeshFilter>();
+    MeshFilter meshFilter = bone.GetComponent<MeshFilter>();
 		bone.name = String.Format("Bone {0} ({1}:{2})", boneId, topRank, bottomRank);
 		bone.tag = "Bone";
 		bone.BoneId = boneId;
@@ -160,8 +160,8 @@ public class BoneManager : MonoBehaviour
 		bone.BottomRank = bottomRank;
     switch (SetSize)
     {
-      case 6: t.mesh = boneMeshSetSize6[boneId]; break;
-      case 9: t.mesh = boneMeshSetSize9[boneId]; break;
+      case 6: meshFilter.mesh = boneMeshSetSize6[boneId]; break;
+      case 9: meshFilter.mesh = boneMeshSetSize9[boneId]; break;
       default: break;
     }
     // A scoring double blank takes the last mesh of the set's array, so each array holds one entry
@@ -169,8 +169,8 @@ public class BoneManager : MonoBehaviour
     if (bone.IsDoubleBlank() && GameManager.instance.State.DoubleBlankPoints > 0) {
       switch (setSize)
       {
-      case 6: t.mesh = boneMeshSetSize6[boneMeshSetSize6.Length - 1]; break;
-      case 9: t.mesh = boneMeshSetSize9[boneMeshSetSize9.Length - 1]; break;
+      case 6: meshFilter.mesh = boneMeshSetSize6[boneMeshSetSize6.Length - 1]; break;
+      case 9: meshFilter.mesh = boneMeshSetSize9[boneMeshSetSize9.Length - 1]; break;
       default: break;
       }
     }
@@ -192,8 +192,7 @@ public class BoneManager : MonoBehaviour
 	{
 		// Size 6 gives 7*8/2 = 28 and size 9 gives 10*11/2 = 55. Above size 21 (253) the byte cast
 		// wraps.
-		int answer = ((forSetSize + 1) * (forSetSize + 2)) / 2;
-		return (byte)answer;
+		return (byte)(((forSetSize + 1) * (forSetSize + 2)) / 2);
 	}
 
 	public BoneSlot GetBoneSlot()
@@ -213,13 +212,13 @@ public class BoneManager : MonoBehaviour
 		slot.CachedMeshFilter.mesh = boneSlotMesh[(int)newMode];
 	}
 
-    public Bone BoneWithId(byte n)
+    public Bone BoneWithId(byte boneId)
     {
       if (Bones == null) {
         return null;
       } else {
         // The id is the array index. An entry is null after DestroyBone.
-        return Bones[n];
+        return Bones[boneId];
       }
     }
     public int BonesPerPlayer()

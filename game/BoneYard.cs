@@ -121,7 +121,7 @@ public class BoneYard : MonoBehaviour
             return;
         }
         bone.ResetState();
-        bone.CachedGameObject.layer = 8;
+        bone.CachedGameObject.layer = Constants.boneyardBonesLayer;
         bone.CachedTransform.parent = CachedTransform;
         bone.CachedTransform.position = CachedTransform.position;
         bone.CachedRenderer.enabled = false;
@@ -154,10 +154,10 @@ public class BoneYard : MonoBehaviour
         if (Bones == null || Bones.Count == 0) {
             return null;
         }
-        int randomBone = UnityEngine.Random.Range(0, Bones.Count);
-        Bone pickedBone = Bones[randomBone];
-        bones.RemoveAt(randomBone);
-        return pickedBone;
+        int randomIndex = UnityEngine.Random.Range(0, Bones.Count);
+        Bone drawnBone = Bones[randomIndex];
+        bones.RemoveAt(randomIndex);
+        return drawnBone;
     }
     public Bone DrawRandomDouble()
     {
