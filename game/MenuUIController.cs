@@ -138,8 +138,7 @@ public class MenuUIController : MonoBehaviour
         }
         // Resume is offered only for a game that has finished at least one round and is not over.
         // A saved state with RoundNumber 0, or one with GameOver set, leaves the button hidden.
-        bool show = gameState.RoundNumber > 0 && !gameState.GameOver;
-        if (show)
+        if (gameState.RoundNumber > 0 && !gameState.GameOver)
         {
             resumeButton.ShowAndEnable();   
         }
@@ -245,8 +244,8 @@ public class MenuUIController : MonoBehaviour
         doubleBlank0Button.Value = Prefs.instance.Ser.DoubleBlankPoints == 0;
         doubleBlank50Button.Value = Prefs.instance.Ser.DoubleBlankPoints == 50;
         string blankWord = LocStr.instance.Get(Bone.rankNames[0]).ToLower();
-        string dbcap = LocStr.instance.Get("double").ToLower();
-        doubleBlankPoints.Text = string.Format("{0}-{1}: {2}", dbcap, blankWord, Prefs.instance.Ser.DoubleBlankPoints);        
+        string doubleWord = LocStr.instance.Get("double").ToLower();
+        doubleBlankPoints.Text = string.Format("{0}-{1}: {2}", doubleWord, blankWord, Prefs.instance.Ser.DoubleBlankPoints);        
     }
     public void OnReturnToMainPanel()
     {

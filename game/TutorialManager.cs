@@ -535,17 +535,16 @@ public class TutorialManager : MonoBehaviour
 		yield return new WaitForSeconds(2f);
 		Prompt(LocStr.instance.Get("Players draw 7 dominos each per round, and have 9 second turns."));
 		
-		// Bone ids 0 and 11 are picked by id here; the variable names describe which bones they
-		// are meant to be.
-		Bone bone66 = BoneManager.instance.BoneWithId(0);
-		bone66.Hide();
-		bone66.Fade(1f);
-		Bone bone93 = BoneManager.instance.BoneWithId(11);
-		bone93.zRot = 90;
-		bone93.SetColor(BoneGraph.instance.defaultBoneColor);
-		bone93.SetState(BoneState.INGRAPH);
-		bone93.transform.position = BoneGraph.instance.PickupPosForBoneIndex(11);
-		bone93.Fade(1f);
+		// Bone ids 0 and 11 are picked by id here; id 0 is the double blank in either set.
+		Bone double0 = BoneManager.instance.BoneWithId(0);
+		double0.Hide();
+		double0.Fade(1f);
+		Bone bone11 = BoneManager.instance.BoneWithId(11);
+		bone11.zRot = 90;
+		bone11.SetColor(BoneGraph.instance.defaultBoneColor);
+		bone11.SetState(BoneState.INGRAPH);
+		bone11.transform.position = BoneGraph.instance.PickupPosForBoneIndex(11);
+		bone11.Fade(1f);
 		yield return new WaitForSeconds(1.5f);
 		// Maps open slot head counts to bones for the local player, then replaces entries whose
 		// key matches a device player bone id with that bone; each resulting bone is highlighted
