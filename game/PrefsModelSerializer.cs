@@ -16,187 +16,187 @@ public sealed class PrefsModelSerializer : TypeModel
     };
   }
 
-  private static void Write(AIDifficulty a, ProtoWriter b)
+  private static void Write(AIDifficulty value, ProtoWriter dest)
   {
   }
 
-  private static AIDifficulty Read(AIDifficulty a, ProtoReader b)
+  private static AIDifficulty Read(AIDifficulty value, ProtoReader source)
   {
-    return a;
+    return value;
   }
 
-  private static void Write(GameType a, ProtoWriter b)
-  {
-  }
-
-  private static GameType Read(GameType a, ProtoReader b)
-  {
-    return a;
-  }
-
-  private static void Write(ClientType a, ProtoWriter b)
+  private static void Write(GameType value, ProtoWriter dest)
   {
   }
 
-  private static ClientType Read(ClientType a, ProtoReader b)
+  private static GameType Read(GameType value, ProtoReader source)
   {
-    return a;
+    return value;
   }
 
-  private static void Write(GroundMaterial a, ProtoWriter b)
+  private static void Write(ClientType value, ProtoWriter dest)
   {
   }
 
-  private static GroundMaterial Read(GroundMaterial a, ProtoReader b)
+  private static ClientType Read(ClientType value, ProtoReader source)
   {
-    return a;
+    return value;
   }
 
-  private static void Write(PrefsModel a, ProtoWriter b)
+  private static void Write(GroundMaterial value, ProtoWriter dest)
+  {
+  }
+
+  private static GroundMaterial Read(GroundMaterial value, ProtoReader source)
+  {
+    return value;
+  }
+
+  private static void Write(PrefsModel obj, ProtoWriter dest)
   {
     // Only PrefsModel's own fields are written below, so a subclass is rejected rather than
     // silently losing its extra state.
-    if(a.GetType() != typeof(PrefsModel)) TypeModel.ThrowUnexpectedSubtype(typeof(PrefsModel), a.GetType());
+    if(obj.GetType() != typeof(PrefsModel)) TypeModel.ThrowUnexpectedSubtype(typeof(PrefsModel), obj.GetType());
     // Each field is written only when it differs from its default (EASY, BrutalDoubles, Untested,
     // Felt, 0, false or null). The field numbers 1 to 17 are the stored format, so renumbering or
     // reusing one misreads saved data.
-    AIDifficulty val0 = a.AiDifficulty;
-    if(val0 != AIDifficulty.EASY)
+    AIDifficulty aiDifficulty = obj.AiDifficulty;
+    if(aiDifficulty != AIDifficulty.EASY)
     {
-      ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
-      switch(val0)
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
+      switch(aiDifficulty)
       {
-        case AIDifficulty.EASY: ProtoWriter.WriteInt32((int)AIDifficulty.EASY, b); break;
-        case AIDifficulty.MEDIUM: ProtoWriter.WriteInt32((int)AIDifficulty.MEDIUM, b); break;
-        case AIDifficulty.HARD: ProtoWriter.WriteInt32((int)AIDifficulty.HARD, b); break;
+        case AIDifficulty.EASY: ProtoWriter.WriteInt32((int)AIDifficulty.EASY, dest); break;
+        case AIDifficulty.MEDIUM: ProtoWriter.WriteInt32((int)AIDifficulty.MEDIUM, dest); break;
+        case AIDifficulty.HARD: ProtoWriter.WriteInt32((int)AIDifficulty.HARD, dest); break;
         // An undefined enum value throws here rather than being written as a raw number.
         default:
-          ProtoWriter.ThrowEnumException(b, val0); break;
+          ProtoWriter.ThrowEnumException(dest, aiDifficulty); break;
       }
     }
-    GameType val1 = a.GameType;
-    if(val1 != GameType.BrutalDoubles)
+    GameType gameType = obj.GameType;
+    if(gameType != GameType.BrutalDoubles)
     {
-      ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
-      switch(val1)
+      ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
+      switch(gameType)
       {
-        case GameType.BrutalDoubles: ProtoWriter.WriteInt32((int)GameType.BrutalDoubles, b); break;
-        case GameType.BlindBrutal: ProtoWriter.WriteInt32((int)GameType.BlindBrutal, b); break;
-        case GameType.Brutal: ProtoWriter.WriteInt32((int)GameType.Brutal, b); break;
-        case GameType.Domino: ProtoWriter.WriteInt32((int)GameType.Domino, b); break;
-        case GameType.Random: ProtoWriter.WriteInt32((int)GameType.Random, b); break;
+        case GameType.BrutalDoubles: ProtoWriter.WriteInt32((int)GameType.BrutalDoubles, dest); break;
+        case GameType.BlindBrutal: ProtoWriter.WriteInt32((int)GameType.BlindBrutal, dest); break;
+        case GameType.Brutal: ProtoWriter.WriteInt32((int)GameType.Brutal, dest); break;
+        case GameType.Domino: ProtoWriter.WriteInt32((int)GameType.Domino, dest); break;
+        case GameType.Random: ProtoWriter.WriteInt32((int)GameType.Random, dest); break;
         default:
-          ProtoWriter.ThrowEnumException(b, val1); break;
+          ProtoWriter.ThrowEnumException(dest, gameType); break;
       }
     }
-    ClientType val2 = a.ClientType;
-    if(val2 != ClientType.Untested)
+    ClientType clientType = obj.ClientType;
+    if(clientType != ClientType.Untested)
     {
-      ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
-      switch(val2)
+      ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
+      switch(clientType)
       {
-        case ClientType.Untested: ProtoWriter.WriteInt32((int)ClientType.Untested, b); break;
-        case ClientType.Modern: ProtoWriter.WriteInt32((int)ClientType.Modern, b); break;
-        case ClientType.Legacy: ProtoWriter.WriteInt32((int)ClientType.Legacy, b); break;
+        case ClientType.Untested: ProtoWriter.WriteInt32((int)ClientType.Untested, dest); break;
+        case ClientType.Modern: ProtoWriter.WriteInt32((int)ClientType.Modern, dest); break;
+        case ClientType.Legacy: ProtoWriter.WriteInt32((int)ClientType.Legacy, dest); break;
         default:
-          ProtoWriter.ThrowEnumException(b, val2); break;
+          ProtoWriter.ThrowEnumException(dest, clientType); break;
       }
     }
-    GroundMaterial val3 = a.GroundMaterial;
-    if(val3 != GroundMaterial.Felt)
+    GroundMaterial groundMaterial = obj.GroundMaterial;
+    if(groundMaterial != GroundMaterial.Felt)
     {
-      ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
-      switch(val3)
+      ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
+      switch(groundMaterial)
       {
-        case GroundMaterial.Felt: ProtoWriter.WriteInt32((int)GroundMaterial.Felt, b); break;
-        case GroundMaterial.Wood: ProtoWriter.WriteInt32((int)GroundMaterial.Wood, b); break;
-        case GroundMaterial.Brick: ProtoWriter.WriteInt32((int)GroundMaterial.Brick, b); break;
-        case GroundMaterial.Marble: ProtoWriter.WriteInt32((int)GroundMaterial.Marble, b); break;
+        case GroundMaterial.Felt: ProtoWriter.WriteInt32((int)GroundMaterial.Felt, dest); break;
+        case GroundMaterial.Wood: ProtoWriter.WriteInt32((int)GroundMaterial.Wood, dest); break;
+        case GroundMaterial.Brick: ProtoWriter.WriteInt32((int)GroundMaterial.Brick, dest); break;
+        case GroundMaterial.Marble: ProtoWriter.WriteInt32((int)GroundMaterial.Marble, dest); break;
         default:
-          ProtoWriter.ThrowEnumException(b, val3); break;
+          ProtoWriter.ThrowEnumException(dest, groundMaterial); break;
       }
     }
     // WriteByte emits a varint, so values from 128 to 255 take two bytes on the wire.
-    Byte val4 = a.NumPlayers;
-    if(val4 != 0)
+    Byte numPlayers = obj.NumPlayers;
+    if(numPlayers != 0)
     {
-      ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
-      ProtoWriter.WriteByte(val4, b);
+      ProtoWriter.WriteFieldHeader(5, WireType.Variant, dest);
+      ProtoWriter.WriteByte(numPlayers, dest);
     }
-    Boolean val5 = a.SoundFx;
-    if(val5 != false)
+    Boolean soundFx = obj.SoundFx;
+    if(soundFx != false)
     {
-      ProtoWriter.WriteFieldHeader(6, WireType.Variant, b);
-      ProtoWriter.WriteBoolean(val5, b);
+      ProtoWriter.WriteFieldHeader(6, WireType.Variant, dest);
+      ProtoWriter.WriteBoolean(soundFx, dest);
     }
-    Boolean val6 = a.Music;
-    if(val6 != false)
+    Boolean music = obj.Music;
+    if(music != false)
     {
-      ProtoWriter.WriteFieldHeader(7, WireType.Variant, b);
-      ProtoWriter.WriteBoolean(val6, b);
+      ProtoWriter.WriteFieldHeader(7, WireType.Variant, dest);
+      ProtoWriter.WriteBoolean(music, dest);
     }
-    Byte val7 = a.SetSize;
-    if(val7 != 0)
+    Byte setSize = obj.SetSize;
+    if(setSize != 0)
     {
-      ProtoWriter.WriteFieldHeader(8, WireType.Variant, b);
-      ProtoWriter.WriteByte(val7, b);
+      ProtoWriter.WriteFieldHeader(8, WireType.Variant, dest);
+      ProtoWriter.WriteByte(setSize, dest);
     }
-    Byte val8 = a.DoubleBlankPoints;
-    if(val8 != 0)
+    Byte doubleBlankPoints = obj.DoubleBlankPoints;
+    if(doubleBlankPoints != 0)
     {
-      ProtoWriter.WriteFieldHeader(9, WireType.Variant, b);
-      ProtoWriter.WriteByte(val8, b);
+      ProtoWriter.WriteFieldHeader(9, WireType.Variant, dest);
+      ProtoWriter.WriteByte(doubleBlankPoints, dest);
     }
     // Only null is omitted, so any non-null string, whatever its length, gets a field.
-    String val9 = a.PlayerNic;
-    if(val9 != null)
+    String playerNic = obj.PlayerNic;
+    if(playerNic != null)
     {
-      ProtoWriter.WriteFieldHeader(10, WireType.String, b);
-      ProtoWriter.WriteString(val9, b);
+      ProtoWriter.WriteFieldHeader(10, WireType.String, dest);
+      ProtoWriter.WriteString(playerNic, dest);
     }
-    String val10 = a.LastVersionLaunched;
-    if(val10 != null)
+    String lastVersionLaunched = obj.LastVersionLaunched;
+    if(lastVersionLaunched != null)
     {
-      ProtoWriter.WriteFieldHeader(11, WireType.String, b);
-      ProtoWriter.WriteString(val10, b);
+      ProtoWriter.WriteFieldHeader(11, WireType.String, dest);
+      ProtoWriter.WriteString(lastVersionLaunched, dest);
     }
-    String val11 = a.LastGameId;
-    if(val11 != null)
+    String lastGameId = obj.LastGameId;
+    if(lastGameId != null)
     {
-      ProtoWriter.WriteFieldHeader(12, WireType.String, b);
-      ProtoWriter.WriteString(val11, b);
+      ProtoWriter.WriteFieldHeader(12, WireType.String, dest);
+      ProtoWriter.WriteString(lastGameId, dest);
     }
     // WriteInt32 with a varint wire type encodes a negative count as ten bytes, while small
     // positive counts take one or two bytes.
-    Int32 val12 = a.HardAIGamesWon;
-    if(val12 != 0)
+    Int32 hardAIGamesWon = obj.HardAIGamesWon;
+    if(hardAIGamesWon != 0)
     {
-      ProtoWriter.WriteFieldHeader(13, WireType.Variant, b);
-      ProtoWriter.WriteInt32(val12, b);
+      ProtoWriter.WriteFieldHeader(13, WireType.Variant, dest);
+      ProtoWriter.WriteInt32(hardAIGamesWon, dest);
     }
-    Boolean val13 = a.HideMessages;
-    if(val13 != false)
+    Boolean hideMessages = obj.HideMessages;
+    if(hideMessages != false)
     {
-      ProtoWriter.WriteFieldHeader(14, WireType.Variant, b);
-      ProtoWriter.WriteBoolean(val13, b);
+      ProtoWriter.WriteFieldHeader(14, WireType.Variant, dest);
+      ProtoWriter.WriteBoolean(hideMessages, dest);
     }
-    Boolean val14 = a.TutorialCompleted;
-    if(val14 != false)
+    Boolean tutorialCompleted = obj.TutorialCompleted;
+    if(tutorialCompleted != false)
     {
-      ProtoWriter.WriteFieldHeader(15, WireType.Variant, b);
-      ProtoWriter.WriteBoolean(val14, b);
+      ProtoWriter.WriteFieldHeader(15, WireType.Variant, dest);
+      ProtoWriter.WriteBoolean(tutorialCompleted, dest);
     }
-    Int32 val15 = a.GamesFinished;
-    if(val15 != 0)
+    Int32 gamesFinished = obj.GamesFinished;
+    if(gamesFinished != 0)
     {
-      ProtoWriter.WriteFieldHeader(16, WireType.Variant, b);
-      ProtoWriter.WriteInt32(val15, b);
+      ProtoWriter.WriteFieldHeader(16, WireType.Variant, dest);
+      ProtoWriter.WriteInt32(gamesFinished, dest);
     }
-    Boolean val16 = a.UpgradedFrom1x;
-    if(val16 != false)
+    Boolean upgradedFrom1x = obj.UpgradedFrom1x;
+    if(upgradedFrom1x != false)
     {
-      ProtoWriter.WriteFieldHeader(17, WireType.Variant, b);
-      ProtoWriter.WriteBoolean(val16, b);
+      ProtoWriter.WriteFieldHeader(17, WireType.Variant, dest);
+      ProtoWriter.WriteBoolean(upgradedFrom1x, dest);
     }
   }
 
@@ -205,11 +205,11 @@ public sealed class PrefsModelSerializer : TypeModel
   /// current values for them. Because Write omits defaults, stored data never resets a field back
   /// to its default on an existing instance.
   /// </summary>
-  private static PrefsModel Read(PrefsModel a, ProtoReader b)
+  private static PrefsModel Read(PrefsModel obj, ProtoReader source)
   {
     int num;
     // ReadFieldHeader returns 0 at the end of the message, which ends the loop.
-    while((num = b.ReadFieldHeader()) > 0)
+    while((num = source.ReadFieldHeader()) > 0)
     {
       switch(num)
       {
@@ -217,135 +217,135 @@ public sealed class PrefsModelSerializer : TypeModel
         {
           // The instance is created only once a field is actually read, so a caller-supplied
           // instance is filled in place.
-          if(a == null) a = new PrefsModel();
-          AIDifficulty val0 = default(AIDifficulty);
-          int raw0 = b.ReadInt32();
+          if(obj == null) obj = new PrefsModel();
+          AIDifficulty aiDifficulty = default(AIDifficulty);
+          int aiDifficultyNumber = source.ReadInt32();
           // A number outside the listed members throws instead of being stored as an undefined
           // enum value.
-          switch(raw0)
+          switch(aiDifficultyNumber)
           {
-            case (int)AIDifficulty.EASY: val0 = AIDifficulty.EASY; break;
-            case (int)AIDifficulty.MEDIUM: val0 = AIDifficulty.MEDIUM; break;
-            case (int)AIDifficulty.HARD: val0 = AIDifficulty.HARD; break;
+            case (int)AIDifficulty.EASY: aiDifficulty = AIDifficulty.EASY; break;
+            case (int)AIDifficulty.MEDIUM: aiDifficulty = AIDifficulty.MEDIUM; break;
+            case (int)AIDifficulty.HARD: aiDifficulty = AIDifficulty.HARD; break;
             default:
-              b.ThrowEnumException(typeof(AIDifficulty), raw0); break;
+              source.ThrowEnumException(typeof(AIDifficulty), aiDifficultyNumber); break;
           }
-          a.AiDifficulty = val0;
+          obj.AiDifficulty = aiDifficulty;
         }
         break;
         case 2:
         {
-          if(a == null) a = new PrefsModel();
-          GameType val1 = default(GameType);
-          int raw1 = b.ReadInt32();
-          switch(raw1)
+          if(obj == null) obj = new PrefsModel();
+          GameType gameType = default(GameType);
+          int gameTypeNumber = source.ReadInt32();
+          switch(gameTypeNumber)
           {
-            case (int)GameType.BrutalDoubles: val1 = GameType.BrutalDoubles; break;
-            case (int)GameType.BlindBrutal: val1 = GameType.BlindBrutal; break;
-            case (int)GameType.Brutal: val1 = GameType.Brutal; break;
-            case (int)GameType.Domino: val1 = GameType.Domino; break;
-            case (int)GameType.Random: val1 = GameType.Random; break;
+            case (int)GameType.BrutalDoubles: gameType = GameType.BrutalDoubles; break;
+            case (int)GameType.BlindBrutal: gameType = GameType.BlindBrutal; break;
+            case (int)GameType.Brutal: gameType = GameType.Brutal; break;
+            case (int)GameType.Domino: gameType = GameType.Domino; break;
+            case (int)GameType.Random: gameType = GameType.Random; break;
             default:
-              b.ThrowEnumException(typeof(GameType), raw1); break;
+              source.ThrowEnumException(typeof(GameType), gameTypeNumber); break;
           }
-          a.GameType = val1;
+          obj.GameType = gameType;
         }
         break;
         case 3:
         {
-          if(a == null) a = new PrefsModel();
-          ClientType val2 = default(ClientType);
-          int raw2 = b.ReadInt32();
-          switch(raw2)
+          if(obj == null) obj = new PrefsModel();
+          ClientType clientType = default(ClientType);
+          int clientTypeNumber = source.ReadInt32();
+          switch(clientTypeNumber)
           {
-            case (int)ClientType.Untested: val2 = ClientType.Untested; break;
-            case (int)ClientType.Modern: val2 = ClientType.Modern; break;
-            case (int)ClientType.Legacy: val2 = ClientType.Legacy; break;
+            case (int)ClientType.Untested: clientType = ClientType.Untested; break;
+            case (int)ClientType.Modern: clientType = ClientType.Modern; break;
+            case (int)ClientType.Legacy: clientType = ClientType.Legacy; break;
             default:
-              b.ThrowEnumException(typeof(ClientType), raw2); break;
+              source.ThrowEnumException(typeof(ClientType), clientTypeNumber); break;
           }
-          a.ClientType = val2;
+          obj.ClientType = clientType;
         }
         break;
         case 4:
         {
-          if(a == null) a = new PrefsModel();
-          GroundMaterial val3 = default(GroundMaterial);
-          int raw3 = b.ReadInt32();
-          switch(raw3)
+          if(obj == null) obj = new PrefsModel();
+          GroundMaterial groundMaterial = default(GroundMaterial);
+          int groundMaterialNumber = source.ReadInt32();
+          switch(groundMaterialNumber)
           {
-            case (int)GroundMaterial.Felt: val3 = GroundMaterial.Felt; break;
-            case (int)GroundMaterial.Wood: val3 = GroundMaterial.Wood; break;
-            case (int)GroundMaterial.Brick: val3 = GroundMaterial.Brick; break;
-            case (int)GroundMaterial.Marble: val3 = GroundMaterial.Marble; break;
+            case (int)GroundMaterial.Felt: groundMaterial = GroundMaterial.Felt; break;
+            case (int)GroundMaterial.Wood: groundMaterial = GroundMaterial.Wood; break;
+            case (int)GroundMaterial.Brick: groundMaterial = GroundMaterial.Brick; break;
+            case (int)GroundMaterial.Marble: groundMaterial = GroundMaterial.Marble; break;
             default:
-              b.ThrowEnumException(typeof(GroundMaterial), raw3); break;
+              source.ThrowEnumException(typeof(GroundMaterial), groundMaterialNumber); break;
           }
-          a.GroundMaterial = val3;
+          obj.GroundMaterial = groundMaterial;
         }
         break;
         case 5:
-          if(a == null) a = new PrefsModel();
-          a.NumPlayers = b.ReadByte();
+          if(obj == null) obj = new PrefsModel();
+          obj.NumPlayers = source.ReadByte();
           break;
         case 6:
-          if(a == null) a = new PrefsModel();
-          a.SoundFx = b.ReadBoolean();
+          if(obj == null) obj = new PrefsModel();
+          obj.SoundFx = source.ReadBoolean();
           break;
         case 7:
-          if(a == null) a = new PrefsModel();
-          a.Music = b.ReadBoolean();
+          if(obj == null) obj = new PrefsModel();
+          obj.Music = source.ReadBoolean();
           break;
         case 8:
-          if(a == null) a = new PrefsModel();
-          a.SetSize = b.ReadByte();
+          if(obj == null) obj = new PrefsModel();
+          obj.SetSize = source.ReadByte();
           break;
         case 9:
-          if(a == null) a = new PrefsModel();
-          a.DoubleBlankPoints = b.ReadByte();
+          if(obj == null) obj = new PrefsModel();
+          obj.DoubleBlankPoints = source.ReadByte();
           break;
         case 10:
-          if(a == null) a = new PrefsModel();
-          a.PlayerNic = b.ReadString();
+          if(obj == null) obj = new PrefsModel();
+          obj.PlayerNic = source.ReadString();
           break;
         case 11:
-          if(a == null) a = new PrefsModel();
-          a.LastVersionLaunched = b.ReadString();
+          if(obj == null) obj = new PrefsModel();
+          obj.LastVersionLaunched = source.ReadString();
           break;
         case 12:
-          if(a == null) a = new PrefsModel();
-          a.LastGameId = b.ReadString();
+          if(obj == null) obj = new PrefsModel();
+          obj.LastGameId = source.ReadString();
           break;
         case 13:
-          if(a == null) a = new PrefsModel();
-          a.HardAIGamesWon = b.ReadInt32();
+          if(obj == null) obj = new PrefsModel();
+          obj.HardAIGamesWon = source.ReadInt32();
           break;
         case 14:
-          if(a == null) a = new PrefsModel();
-          a.HideMessages = b.ReadBoolean();
+          if(obj == null) obj = new PrefsModel();
+          obj.HideMessages = source.ReadBoolean();
           break;
         case 15:
-          if(a == null) a = new PrefsModel();
-          a.TutorialCompleted = b.ReadBoolean();
+          if(obj == null) obj = new PrefsModel();
+          obj.TutorialCompleted = source.ReadBoolean();
           break;
         case 16:
-          if(a == null) a = new PrefsModel();
-          a.GamesFinished = b.ReadInt32();
+          if(obj == null) obj = new PrefsModel();
+          obj.GamesFinished = source.ReadInt32();
           break;
         case 17:
-          if(a == null) a = new PrefsModel();
-          a.UpgradedFrom1x = b.ReadBoolean();
+          if(obj == null) obj = new PrefsModel();
+          obj.UpgradedFrom1x = source.ReadBoolean();
           break;
         // Unknown field numbers are skipped, so data carrying extra fields still loads.
         default:
-          if(a == null) a = new PrefsModel();
-          b.SkipField();
+          if(obj == null) obj = new PrefsModel();
+          source.SkipField();
           break;
       }
     }
     // Empty input still yields a new PrefsModel, so this method never returns null.
-    if(a == null) a = new PrefsModel();
-    return a;
+    if(obj == null) obj = new PrefsModel();
+    return obj;
   }
 
   protected override int GetKeyImpl(Type type)
