@@ -105,11 +105,11 @@ public class MenuUIController : MonoBehaviour
         // The saved blob is a base64 protobuf dictionary keyed by game id, and each value is
         // itself a base64 protobuf game state. Both layers must decode before the resume button
         // can appear.
-        string gsencstr = PlayerPrefs.GetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, string.Empty);
+        string encodedSaves = PlayerPrefs.GetString(Constants.GAME_MANAGER_GAMEID_STATE_PREFS_KEY, string.Empty);
         // The button is hidden before any early return, so an empty blob, no last game id or a
         // missing key all leave resume unavailable.
         resumeButton.HideAndDisable();
-        if (gsencstr.Equals(string.Empty))
+        if (encodedSaves.Equals(string.Empty))
         {
             return;
         }
@@ -118,23 +118,23 @@ public class MenuUIController : MonoBehaviour
         {
             return;
         }
-        SimpleDictModel sdm;
-        SimpleDictModelSerializer sdms = new SimpleDictModelSerializer();
-        using (System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Convert.FromBase64String(gsencstr)))
+        SimpleDictModel saves;
+        SimpleDictModelSerializer savesSerializer = new SimpleDictModelSerializer();
+        using (System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Convert.FromBase64String(encodedSaves)))
         {
-            sdm = sdms.Deserialize(ms, null, typeof(SimpleDictModel)) as SimpleDictModel;
+            saves = savesSerializer.Deserialize(ms, null, typeof(SimpleDictModel)) as SimpleDictModel;
         }
         // The stored dictionary can hold states for other game ids. Only the entry for the last
         // game id counts.
-        if (!sdm.Dict.ContainsKey(gameid))
+        if (!saves.Dict.ContainsKey(gameid))
         {
             return;
         }
-        string gstateen = sdm.Dict[gameid];
-        GameStateModelSerializer gsms = new GameStateModelSerializer();
-        using (System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Convert.FromBase64String(gstateen)))
+        string encodedState = saves.Dict[gameid];
+        GameStateModelSerializer stateSerializer = new GameStateModelSerializer();
+        using (System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Convert.FromBase64String(encodedState)))
         {
-            gameState = gsms.Deserialize(ms, null, typeof(GameStateModel)) as GameStateModel;
+            gameState = stateSerializer.Deserialize(ms, null, typeof(GameStateModel)) as GameStateModel;
         }
         // Resume is offered only for a game that has finished at least one round and is not over.
         // A saved state with RoundNumber 0, or one with GameOver set, leaves the button hidden.
